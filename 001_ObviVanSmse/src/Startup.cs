@@ -1,0 +1,251 @@
+#pragma warning disable 169
+namespace ObviVan.Smse
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Diagnostics;
+	using System.IO;
+	using System.Linq;
+	using System.Reflection;
+	using System.Threading.Tasks;
+	using ObviVan.Smse.CodeAnalysis;
+	using ObviVan.Smse.Interface;
+	using Assembly = System.Reflection.Assembly;
+	using Debug = System.Diagnostics.Debug;
+	using File = System.IO.File;
+
+	public class Startup
+	{
+		public Func<object, Task<object>> GetSoftwareVersion => GetSoftwareVersionImpl;
+
+		public Func<object, Task<object>> GetSoftwareVersionFromRegistry => GetSoftwareVersionFromRegistryImpl;
+
+		public static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+		{
+			// Only the simple name is kept, so a request for any version or public key token
+			// matches the same assembly by name.
+			var remainder = args.Name.Split(',')[0];
+			var assemblyName = new AssemblyName(remainder).Name;
+
+			if (assemblyName.StartsWith("ObviVan.Smse"))
+			{
+				var currentAssembly = typeof( Driver ).Assembly.Location;
+				var directoryName = Path.GetDirectoryName(currentAssembly);
+				if (directoryName != null)
+				{
+					// The full requested name, not the simple name, is joined to the folder, so a
+					// plain file of that name must exist there for this branch to load it.
+					var assemblyPath = Path.Combine(directoryName, args.Name);
+					if (File.Exists(assemblyPath))
+					{
+						return Assembly.LoadFrom(assemblyPath);
+					}
+				}
+			}
+
+			Trace.WriteLine(">>> " + assemblyName);
+
+			// An assembly already loaded under the same simple name is returned whatever its
+			// version, which keeps one copy per name in the domain.
+			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				var asmRemainder = assembly.FullName.Split(',')[0];
+				var asmName = new AssemblyName(asmRemainder);
+				if (asmName.Name.Equals(assemblyName, StringComparison.InvariantCultureIgnoreCase))
+				{
+					return assembly;
+				}
+			}
+
+
+			try
+			{
+				var name = DllNames.FirstOrDefault
+				(
+					n
+						=>
+					{
+						// Entries in DllNames are compared without their ".dll" suffix, ignoring
+						// case, so "wordapi" matches "WordApi.dll".
+						return assemblyName.Equals
+						(
+							n.Replace(".dll", ""),
+							StringComparison.InvariantCultureIgnoreCase
+						);
+					}
+				);
+
+				// Names outside DllNames return null, letting the runtime go on to fail the load.
+				if (string.IsNullOrEmpty(name))
+				{
+					return null;
+				}
+
+				// Reaching this point stops in the debugger, or asks to attach one, before the
+				// fixed folder is tried.
+				if (Debugger.IsAttached)
+				{
+					Debugger.Break();
+				}
+				else
+				{
+					Debugger.Launch();
+				}
+
+				const string assemblyFolder = @"C:\code\git\work\smse\application\packages\smse\assemblies\";
+				var dll = assemblyFolder + name;
+
+				return Assembly.LoadFrom(dll);
+			}
+			catch (Exception e)
+			{
+				// A failed load is only traced, and null is then returned.
+				Trace.WriteLine("assembly resolve error: " + e.Message);
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// Every outcome is a completed task holding an anonymous object with success, version,
+		/// name and message, so callers read one shape.
+		/// </summary>
+		public Task<object> GetSoftwareVersionDefault(object parameters, bool fromRegistry = false)
+		{
+			var appArgName = parameters.GetAsOrDefault<string>(p => p);
+
+			if (string.IsNullOrEmpty(appArgName))
+			{
+				return Task.FromResult((object) new
+				{
+					success = false,
+					version = "",
+					name = "",
+					message = "the application argument is null or undefined",
+				});
+			}
+
+			var app = appArgName.ParseApplication();
+			// A name that does not parse to a known application is reported as a failure rather
+			// than queried.
+			if (app == ESoftwareApplicaiton.None)
+			{
+				return Task.FromResult((object) new
+				{
+					success = false,
+					version = "",
+					name = "",
+					message = "the application argument parsed to ESoftwareApplicaiton enum with value of 'NONE'",
+				});
+			}
+
+			return fromRegistry
+				? Task.FromResult(
+					(object) new
+					{
+						success = true, version = app.GetVersionFromRegistry(), name = app.ToString(),
+						message = "Successfully queryed the softare for version"
+					})
+				: Task.FromResult(
+					(object) new
+					{
+						success = true, version = app.GetVersion(false), name = app.ToString(),
+						message = "Successfully queryed the softare for version"
+					});
+		}
+
+		public Task<object> GetSoftwareVersionFromRegistryImpl(object parameters)
+		{
+			return GetSoftwareVersionDefault(parameters, true);
+		}
+
+		public Task<object> GetSoftwareVersionImpl(object parameters)
+		{
+			return GetSoftwareVersionDefault(parameters);
+		}
+
+
+		public async Task<object> Invoke(object parameters)
+		{
+			CodeAnalysis.Debug.AttachOrBreak();
+			Debug.WriteLine("INVOKE Called");
+
+			var stopWatch = Stopwatch.StartNew();
+			stopWatch.Start();
+
+			// ReSharper disable once InvertIf
+			if (parameters.GetAsOrDefault<bool>(t => t.getSoftwareVersion))
+			{
+				return new
+				{
+					getSoftwareVersion = GetSoftwareVersion,
+					getSoftwareVersionFromRegistry = GetSoftwareVersionFromRegistry,
+				};
+			}
+
+			// The resolver is attached before the driver is built so its dependencies can be
+			// found; each call that gets this far attaches it again.
+			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
+
+			var application = ESoftwareApplicaiton.None;
+			string applicationName = parameters.GetAsOrDefault<string>(t => t.application);
+			if (!string.IsNullOrEmpty(applicationName))
+			{
+				application = applicationName.ParseApplication();
+			}
+
+			var language = parameters.GetAsOrDefault<string>(t => t.language);
+			var path = parameters.GetAsOrDefault<string>(t => t.resourceFolder);
+			var testId = parameters.GetAsOrDefault<int>(t => t.testId);
+			var workingDirectory = parameters.GetAsOrDefault<string>(t => t.workingDirectory);
+			var caption = parameters.GetAsOrDefault<string>(t => t.caption);
+			var testResultId = parameters.GetAsOrDefault<int>(t => t.testResultId);
+
+			dynamic sample = parameters;
+
+			var scriptList = new List<(int, string)>();
+
+			try
+			{
+				// Scripts are read loosely: entries without an int identifier or a string
+				// authorScript are skipped, and any error leaves the list as read so far.
+				if (sample.scripts != null && sample.scripts is Array)
+				{
+					foreach (var item in sample.scripts)
+					{
+						if (item.identifier != null
+							&& item.identifier is int)
+						{
+							int id = item.identifier;
+							if (item.authorScript != null
+								&& item.authorScript is string)
+							{
+								scriptList.Add((id, item.authorScript as string));
+							}
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+			}
+
+			Debug.WriteLine("INVOKE Finished: " + stopWatch.ElapsedMilliseconds);
+			stopWatch.Stop();
+			return new Driver
+			(
+				application,
+				testId,
+				testResultId,
+				language,
+				workingDirectory,
+				path,
+				scriptList.ToArray(),
+				caption
+			);
+		}
+
+		/// <remarks>Default assemblies to which we should give preference</remarks>
+		static readonly List<string> DllNames = new List<string> { "AccessApi.dll", "ADODBApi.dll", "DAOApi.dll", "ExcelApi.dll", "JetBrains.Annotations.dll", "log4net.dll", "MSComctlLibApi.dll", "MSDATASRCApi.dll", "NetOffice.dll", "OfficeApi.dll", "OutlookApi.dll", "OWC10Api.dll", "PowerPointApi.dll", "stdole.dll", "VBIDEApi.dll", "WordApi.dll",};
+	}
+}
