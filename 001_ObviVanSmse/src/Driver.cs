@@ -73,13 +73,12 @@ namespace ObviVan.Smse
         public Func<object, Task<object>> TryValidateScript => TryValidateScriptImpl;
         public async Task<object> AttachOrInstantiateHostImpl(object parameters)
         {
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine
-                || _application == ESoftwareApplicaiton.DentalSkillsLab)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 var result = _adInstance?.AttachOrInstantiateHost("", parameters.GetAsOrDefault<bool>(p => p.force), true);
                 return await Task.FromResult(result);
@@ -92,12 +91,12 @@ namespace ObviVan.Smse
 
         public async Task<object> CleanupQuestionImpl(object parameters)
         {
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 _adInstance?.ActivateHostWindow();
                 _adInstance?.CleanupQuestion();
@@ -111,12 +110,12 @@ namespace ObviVan.Smse
         public async Task<object> CloseAllActiveDocsImpl(object parameters)
         {
             Debug.AttachOrBreak();
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 _adInstance?.ActivateHostWindow();
                 _adInstance?.CloseActiveDocuments();
@@ -129,12 +128,12 @@ namespace ObviVan.Smse
         }
         public async Task<object> CloseAppImpl(object parameters)
         {
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 {
                     _adInstance?.ActivateHostWindow();
@@ -153,12 +152,12 @@ namespace ObviVan.Smse
             {
                 string[] resources = parameters.GetAsArrayOrDefault<string>(p => p.resources);
 
-                if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                    || _application == ESoftwareApplicaiton.Extraction
-                    || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+                if (_application == ESoftwareApplicaiton.AUTOCAD
+                    || _application == ESoftwareApplicaiton.THREEDSMAX
+                    || _application == ESoftwareApplicaiton.INVENTOR
+                    || _application == ESoftwareApplicaiton.MAYA
+                    || _application == ESoftwareApplicaiton.REVIT
+                    || _application == ESoftwareApplicaiton.FUSION)
                 {
                     bool result = _adInstance.CopyResourcesToWorking(resources);
                     return result;
@@ -247,13 +246,12 @@ namespace ObviVan.Smse
         }
         public async Task<object> GetErrorsImpl(object parameters)
         {
-            var payload = _application != ESoftwareApplicaiton.DentalProphylaxis
-                                && _application != ESoftwareApplicaiton.Extraction
-                                && _application != ESoftwareApplicaiton.RestorativeCariousLesion
-                                && _application != ESoftwareApplicaiton.RestorativeFracturedMolar
-                                && _application != ESoftwareApplicaiton.RestorativeFracturedPremolar
-                                && _application != ESoftwareApplicaiton.RestorativeFracturedCanine
-                                && _application != ESoftwareApplicaiton.DentalSkillsLab
+            var payload = _application != ESoftwareApplicaiton.AUTOCAD
+                                && _application != ESoftwareApplicaiton.THREEDSMAX
+                                && _application != ESoftwareApplicaiton.INVENTOR
+                                && _application != ESoftwareApplicaiton.MAYA
+                                && _application != ESoftwareApplicaiton.REVIT
+                                && _application != ESoftwareApplicaiton.FUSION
                    ? (_instance as IScriptAuthoring)?.ErrorsCollection?.Select(e => (IError)new CodeAnalysis.Model.Error(10, e)).ToList()
                    : _adInstance?.ErrorsCollection?.Select(e => (IError)new CodeAnalysis.Model.Error(10, e)).ToList();
 
@@ -261,12 +259,12 @@ namespace ObviVan.Smse
         }
         public T GetInstance<T>() where T : class
         {
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 return _adInstance as T;
             }
@@ -276,13 +274,12 @@ namespace ObviVan.Smse
         public async Task<object> InitializeScriptUnitV2Imp(object parameters)
         {
             List<string> results = new List<string>();
-            if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                || _application == ESoftwareApplicaiton.Extraction
-                || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                || _application == ESoftwareApplicaiton.RestorativeFracturedCanine
-                || _application == ESoftwareApplicaiton.DentalSkillsLab)
+            if (_application == ESoftwareApplicaiton.AUTOCAD
+                || _application == ESoftwareApplicaiton.THREEDSMAX
+                || _application == ESoftwareApplicaiton.INVENTOR
+                || _application == ESoftwareApplicaiton.MAYA
+                || _application == ESoftwareApplicaiton.REVIT
+                || _application == ESoftwareApplicaiton.FUSION)
             {
                 _adInstance = new AutodeskScriptUnit(_application, this._language, this._workingDirectory,this._resourcesFolder);
                 results.Add("success. ready for interop");
@@ -337,12 +334,12 @@ namespace ObviVan.Smse
                     return false;
                 }
 
-                if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                    || _application == ESoftwareApplicaiton.Extraction
-                    || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+                if (_application == ESoftwareApplicaiton.AUTOCAD
+                    || _application == ESoftwareApplicaiton.THREEDSMAX
+                    || _application == ESoftwareApplicaiton.INVENTOR
+                    || _application == ESoftwareApplicaiton.MAYA
+                    || _application == ESoftwareApplicaiton.REVIT
+                    || _application == ESoftwareApplicaiton.FUSION)
                 {
                     _adInstance.MoveHostWindow(width, height, x, y);
                     return true;
@@ -376,12 +373,12 @@ namespace ObviVan.Smse
                 string savedDocPath = parameters.GetAsOrDefault<string>(p => p.savedDocPath);
                 bool isSetParamsOnly = parameters.GetAsOrDefault<bool>(p => p.isSetParamsOnly);
 
-                if (_application == ESoftwareApplicaiton.DentalProphylaxis
-                    || _application == ESoftwareApplicaiton.Extraction
-                    || _application == ESoftwareApplicaiton.RestorativeCariousLesion
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedMolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedPremolar
-                    || _application == ESoftwareApplicaiton.RestorativeFracturedCanine)
+                if (_application == ESoftwareApplicaiton.AUTOCAD
+                    || _application == ESoftwareApplicaiton.THREEDSMAX
+                    || _application == ESoftwareApplicaiton.INVENTOR
+                    || _application == ESoftwareApplicaiton.MAYA
+                    || _application == ESoftwareApplicaiton.REVIT
+                    || _application == ESoftwareApplicaiton.FUSION)
                 {
                     var adInitResult = _adInstance.TryInitialize(
                                         questionId, resourcesFolder, resourcesParam, templates,
@@ -394,13 +391,13 @@ namespace ObviVan.Smse
                 if (((dynamic)parameters).translations != null)
                 {
                     object transParam = ((dynamic)parameters).translations;
-                    translations[ETranslationLocation.Header] = transParam.GetAsArrayOrDefault<string>(p => p.orange);
-                    translations[ETranslationLocation.Functional] = transParam.GetAsArrayOrDefault<string>(p => p.blue);
-                    translations[ETranslationLocation.Esthetic] = transParam.GetAsArrayOrDefault<string>(p => p.green);
-                    translations[ETranslationLocation.Autodeck] = transParam.GetAsArrayOrDefault<string>(p => p.purple);
-                    translations[ETranslationLocation.Local] = transParam.GetAsArrayOrDefault<string>(p => p.red);
-                    translations[ETranslationLocation.Scope] = transParam.GetAsArrayOrDefault<string>(p => p.yellow);
-                    translations[ETranslationLocation.PopupBox] = transParam.GetAsArrayOrDefault<string>(p => p.black);
+                    translations[ETranslationLocation.ORANGE] = transParam.GetAsArrayOrDefault<string>(p => p.orange);
+                    translations[ETranslationLocation.BLUE] = transParam.GetAsArrayOrDefault<string>(p => p.blue);
+                    translations[ETranslationLocation.GREEN] = transParam.GetAsArrayOrDefault<string>(p => p.green);
+                    translations[ETranslationLocation.PURPLE] = transParam.GetAsArrayOrDefault<string>(p => p.purple);
+                    translations[ETranslationLocation.RED] = transParam.GetAsArrayOrDefault<string>(p => p.red);
+                    translations[ETranslationLocation.YELLOW] = transParam.GetAsArrayOrDefault<string>(p => p.yellow);
+                    translations[ETranslationLocation.BLACK] = transParam.GetAsArrayOrDefault<string>(p => p.black);
                 }
 
                 if (questionId == 0 || resourcesParam is null)

@@ -128,7 +128,7 @@ namespace ObviVan.Smse
 			var app = appArgName.ParseApplication();
 			// A name that does not parse to a known application is reported as a failure rather
 			// than queried.
-			if (app == ESoftwareApplicaiton.None)
+			if (app == ESoftwareApplicaiton.NONE)
 			{
 				return Task.FromResult((object) new
 				{
@@ -187,7 +187,7 @@ namespace ObviVan.Smse
 			// found; each call that gets this far attaches it again.
 			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
 
-			var application = ESoftwareApplicaiton.None;
+			var application = ESoftwareApplicaiton.NONE;
 			string applicationName = parameters.GetAsOrDefault<string>(t => t.application);
 			if (!string.IsNullOrEmpty(applicationName))
 			{

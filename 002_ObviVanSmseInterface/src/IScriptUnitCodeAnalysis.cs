@@ -26,7 +26,7 @@ namespace ObviVan.Smse.Interface
 
 		void Build();
 
-		(byte[] assemblyBytes, byte[] symbols)? CompileCodeString( bool trace = false );
+		(byte[] AssemblyBytes, byte[] PdbBytes)? CompileCodeString( bool trace = false );
 
 		string CompileCodeString( string generatedAssemblyPath, bool trace = false );
 
@@ -34,7 +34,7 @@ namespace ObviVan.Smse.Interface
 		/// Both parameters are optional, so one instance can be loaded either from in-memory bytes
 		/// or from a file path.
 		/// </summary>
-		IScriptUnit GetInstance( ( byte[] assemblyBytes, byte[] symbols )? assemblyBytes = default, string path = default );
+		IScriptUnit GetInstance( ( byte[] AssemblyBytes, byte[] PdbBytes )? assemblyBytes = default, string path = default );
 
 		void PrintDiagnostics();
 

@@ -35,7 +35,7 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             _language = "en-US";
             ErrorsCollection = new List<string>();
-            _application = ESoftwareApplicaiton.AutoCad2000;
+            _application = ESoftwareApplicaiton.AUTOCAD;
             WorkingDirectory = Environment.ExpandEnvironmentVariables("%USERPROFILE%\\Documents\\ObviVanTemplates");
             ArchiveDirectory = Environment.ExpandEnvironmentVariables("%PROGRAMDATA%\\ObviVan\\ObviVanTemplates");
         }
@@ -64,7 +64,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 if (!IsInitialized) return true;
                 try
                 {
-                    if (_application != ESoftwareApplicaiton.Excell)
+                    if (_application != ESoftwareApplicaiton.EXCEL)
                     {
                         dynamic v = hostApp.Visible;
                         return false;
@@ -88,15 +88,15 @@ namespace ObviVan.Smse.CodeAnalysis
                 {
                     switch (_application)
                     {
-                        case ESoftwareApplicaiton.AutoCad2000:
+                        case ESoftwareApplicaiton.AUTOCAD:
                             Type type = Type.GetTypeFromProgID("AutoCAD.Application", true);
                             hostApp = Activator.CreateInstance(type, true);
                             break;
-                        case ESoftwareApplicaiton.Inventor2011:
+                        case ESoftwareApplicaiton.INVENTOR:
                             Type type2 = Type.GetTypeFromProgID("Inventor.Application", true);
                             hostApp = Activator.CreateInstance(type2, true);
                             break;
-                        case ESoftwareApplicaiton.Revit2014:
+                        case ESoftwareApplicaiton.REVIT:
                             Type type3 = Type.GetTypeFromProgID("Revit.Application", true);
                             hostApp = Activator.CreateInstance(type3, true);
                             break;
@@ -140,7 +140,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 Debug.AttachOrBreak();
                 if (!IsInitialized) return;
                 // Inventor closes documents through closeAll; the other hosts use Documents.Close.
-                if (_application == ESoftwareApplicaiton.Inventor2011)
+                if (_application == ESoftwareApplicaiton.INVENTOR)
                     hostApp.Documents.closeAll();
                 else
                     hostApp.Documents.Close();
@@ -169,7 +169,7 @@ namespace ObviVan.Smse.CodeAnalysis
             {
                 if (!IsInitialized) return false;
                 hostApp.visible = true;
-                if (_application == ESoftwareApplicaiton.Inventor2011)
+                if (_application == ESoftwareApplicaiton.INVENTOR)
                     hostApp.windowState = 32513;
                 return true;
             }
@@ -412,6 +412,11 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             WorkingDirectory = Environment.ExpandEnvironmentVariables(working);
             ArchiveDirectory = Environment.ExpandEnvironmentVariables(archive);
+        }
+
+        public bool InitializeLogger(string configFilePath)
+        {
+            return Extensions.ConfigureLogger(configFilePath);
         }
 
         public void SetLanguage(string language)

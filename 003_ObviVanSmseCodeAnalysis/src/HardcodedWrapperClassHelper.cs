@@ -205,35 +205,35 @@ Imports Exception = System.Exception
         {
             switch (_app)
             {
-                case ESoftwareApplicaiton.Word:
+                case ESoftwareApplicaiton.WORD:
                     _wrapperClassPart2 += @"
 Imports Word = NetOffice.WordApi
 Imports NetOffice.WordApi
 Imports WordEnums = NetOffice.WordApi.Enums
 Imports NetOffice.WordApi.Enums";
                     break;
-                case ESoftwareApplicaiton.Excel:
+                case ESoftwareApplicaiton.EXCEL:
                     _wrapperClassPart2 += @"
 Imports Excel = NetOffice.ExcelApi
 Imports NetOffice.ExcelApi
 Imports ExcelEnums = NetOffice.ExcelApi.Enums
 Imports NetOffice.ExcelApi.Enums";
                     break;
-                case ESoftwareApplicaiton.Outlook:
+                case ESoftwareApplicaiton.OUTLOOK:
                     _wrapperClassPart2 += @"
 Imports Outlook = NetOffice.OutlookApi
 Imports NetOffice.OutlookApi
 Imports OutlookEnums = NetOffice.OutlookApi.Enums
 Imports NetOffice.OutlookApi.Enums";
                     break;
-                case ESoftwareApplicaiton.PowerPoint:
+                case ESoftwareApplicaiton.POWERPOINT:
                     _wrapperClassPart2 += @"
 Imports PowerPoint = NetOffice.PowerPointApi
 Imports NetOffice.PowerPointApi
 Imports PowerPointEnums = NetOffice.PowerPointApi.Enums
 Imports NetOffice.PowerPointApi.Enums";
                     break;
-                case ESoftwareApplicaiton.Access:
+                case ESoftwareApplicaiton.ACCESS:
                     _wrapperClassPart2 += @"
 Imports Access = NetOffice.AccessApi
 Imports NetOffice.AccessApi
@@ -258,19 +258,19 @@ Namespace ObviVan.Smse.Interop";
             String inheritFrom = "";
             switch (_app)
             {
-                case ESoftwareApplicaiton.Word:
+                case ESoftwareApplicaiton.WORD:
                     inheritFrom = "NetOffice.WordApi.Application";
                     break;
-                case ESoftwareApplicaiton.Excel:
+                case ESoftwareApplicaiton.EXCEL:
                     inheritFrom = "NetOffice.ExcelApi.Application";
                     break;
-                case ESoftwareApplicaiton.Outlook:
+                case ESoftwareApplicaiton.OUTLOOK:
                     inheritFrom = "NetOffice.OutlookApi.Application";
                     break;
-                case ESoftwareApplicaiton.PowerPoint:
+                case ESoftwareApplicaiton.POWERPOINT:
                     inheritFrom = "NetOffice.PowerPointApi.Application";
                     break;
-                case ESoftwareApplicaiton.Access:
+                case ESoftwareApplicaiton.ACCESS:
                     inheritFrom = "NetOffice.AccessApi.Application";
                     break;
             }

@@ -58,17 +58,17 @@ namespace ObviVan.Smse.CodeAnalysis
             // A TApp outside the five known hosts maps to None, and the per-application switches
             // then do nothing for it.
             if (typeof(TApp) == typeof(Word.Application))
-                _application = ESoftwareApplicaiton.Word;
+                _application = ESoftwareApplicaiton.WORD;
             else if (typeof(TApp) == typeof(Excel.Application))
-                _application = ESoftwareApplicaiton.Excel;
+                _application = ESoftwareApplicaiton.EXCEL;
             else if (typeof(TApp) == typeof(PowerPoint.Application))
-                _application = ESoftwareApplicaiton.PowerPoint;
+                _application = ESoftwareApplicaiton.POWERPOINT;
             else if (typeof(TApp) == typeof(App))
-                _application = ESoftwareApplicaiton.Access;
+                _application = ESoftwareApplicaiton.ACCESS;
             else if (typeof(TApp) == typeof(Outlook.Application))
-                _application = ESoftwareApplicaiton.Outlook;
+                _application = ESoftwareApplicaiton.OUTLOOK;
             else
-                _application = ESoftwareApplicaiton.None;
+                _application = ESoftwareApplicaiton.NONE;
 
             // These are defaults. SetDirectories replaces both and expands environment variables
             // the same way.
@@ -86,7 +86,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                 try
                 {
-                    if (_application != ESoftwareApplicaiton.Outlook)
+                    if (_application != ESoftwareApplicaiton.OUTLOOK)
                     {
                         // Reading Visible through COM throws once the host process is gone, and
                         // that throw is the signal the user quit. Outlook is never probed and
@@ -153,7 +153,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                 switch (_application)
                 {
-                    case ESoftwareApplicaiton.Outlook:
+                    case ESoftwareApplicaiton.OUTLOOK:
                         // Outlook and PowerPoint windows are found through their process
                         // main-window title. When the process is not running, the last known
                         // handle is returned unchanged.
@@ -163,10 +163,10 @@ namespace ObviVan.Smse.CodeAnalysis
                         var outllookTitle = pname[0]?.MainWindowTitle;
                         if (!string.IsNullOrEmpty(outllookTitle)) _hwnd = NativeMethods.GetWindowByCaption(outllookTitle);
                         break;
-                    case ESoftwareApplicaiton.Access:
+                    case ESoftwareApplicaiton.ACCESS:
                         _hwnd = GetAccessApplicationHwnd();
                         break;
-                    case ESoftwareApplicaiton.PowerPoint:
+                    case ESoftwareApplicaiton.POWERPOINT:
                         var procName = _application.GetProcessName().ToLower().Replace(".exe", "");
                         // This matches by substring of the process name, taking the first process
                         // that matches.
@@ -239,7 +239,7 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             // A running Outlook session is reused unless force is set. Logging on again would
             // start another MAPI session.
-            if (_application == ESoftwareApplicaiton.Outlook && !force && IsInitialized) return false;
+            if (_application == ESoftwareApplicaiton.OUTLOOK && !force && IsInitialized) return false;
 
             if (tryAttach)
             {
@@ -518,7 +518,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 return (archPath, workingPath);
             }).ToList();
 
-            if (this._application == ESoftwareApplicaiton.Outlook)
+            if (this._application == ESoftwareApplicaiton.OUTLOOK)
             {
                 // setup (and backup!), profile, pst store and ObviVan store
                 var profileKey = paths.FirstOrDefault(p => p.Item1.Contains(".prf")).Item1;
@@ -719,7 +719,7 @@ namespace ObviVan.Smse.CodeAnalysis
             {
                 // PowerPoint is not maximized before the move. Every other host is maximized and
                 // made visible first.
-                if (this._application != ESoftwareApplicaiton.PowerPoint)
+                if (this._application != ESoftwareApplicaiton.POWERPOINT)
                     this.MaximizeApp();
 
                 return Hwnd != IntPtr.Zero && NativeMethods.MoveWindow(Hwnd, _lastPosition.Width, _lastPosition.Height, _lastPosition.X, _lastPosition.Y);
@@ -837,6 +837,11 @@ namespace ObviVan.Smse.CodeAnalysis
             ArchiveDirectory = Environment.ExpandEnvironmentVariables(archive);
         }
 
+        public bool InitializeLogger(string configFilePath)
+        {
+            return Extensions.ConfigureLogger(configFilePath);
+        }
+
         public void SetLanguage(string language)
         {
             if (!String.IsNullOrEmpty(language))
@@ -942,7 +947,7 @@ namespace ObviVan.Smse.CodeAnalysis
             if (executeScript && !isSetParamsOnly)
             {
                 CopyResourcesToWorking(archiveResources);
-                if (this._application == ESoftwareApplicaiton.Outlook) {
+                if (this._application == ESoftwareApplicaiton.OUTLOOK) {
                     // Outlook cannot run a question without a profile, a store and a version, so
                     // initialization stops with false before any parameters are archived.
                     if (this._outlookResources.Any(String.IsNullOrEmpty)) {
@@ -964,12 +969,12 @@ namespace ObviVan.Smse.CodeAnalysis
                     false,
                     saveDocuments,
                     savedDocPath,
-                    new List<string>(translations[ETranslationLocation.ScriptQuestions]),
-                    new List<string>(translations[ETranslationLocation.ValidationStrings]),
-                    new List<string>(translations[ETranslationLocation.ValidationLocales]),
-                    new List<string>(translations[ETranslationLocation.ScriptOptions]),
-                    new List<string>(translations[ETranslationLocation.ValidationMessages]),
-                    new List<string>(translations[ETranslationLocation.ValidationHints])
+                    new List<string>(translations[ETranslationLocation.ORANGE]),
+                    new List<string>(translations[ETranslationLocation.BLUE]),
+                    new List<string>(translations[ETranslationLocation.RED]),
+                    new List<string>(translations[ETranslationLocation.GREEN]),
+                    new List<string>(translations[ETranslationLocation.PURPLE]),
+                    new List<string>(translations[ETranslationLocation.YELLOW])
                 };
             else
             {
@@ -978,12 +983,12 @@ namespace ObviVan.Smse.CodeAnalysis
                     {
                         false,
                         saveDocuments,
-                        new List<string>(translations[ETranslationLocation.ScriptQuestions]),
-                        new List<string>(translations[ETranslationLocation.ValidationStrings]),
-                        new List<string>(translations[ETranslationLocation.ValidationLocales]),
-                        new List<string>(translations[ETranslationLocation.ScriptOptions]),
-                        new List<string>(translations[ETranslationLocation.ValidationMessages]),
-                        new List<string>(translations[ETranslationLocation.ValidationHints])
+                        new List<string>(translations[ETranslationLocation.ORANGE]),
+                        new List<string>(translations[ETranslationLocation.BLUE]),
+                        new List<string>(translations[ETranslationLocation.RED]),
+                        new List<string>(translations[ETranslationLocation.GREEN]),
+                        new List<string>(translations[ETranslationLocation.PURPLE]),
+                        new List<string>(translations[ETranslationLocation.YELLOW])
                     };
             }
 
@@ -1238,7 +1243,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 if (MyOfficeApp != null)
                     if (!MyOfficeApp.IsDisposed)
                     {
-                        if (this._application == ESoftwareApplicaiton.Outlook) {
+                        if (this._application == ESoftwareApplicaiton.OUTLOOK) {
                             if (_outlookResources != null && !_outlookResources.Any(String.IsNullOrEmpty)) {
                                 OutlookHelper.RestoreOutlook(_outlookResources[0], _outlookResources[1],
                                     _outlookResources[2], _outlookResources[3], _outlookResources[4]);
@@ -1252,7 +1257,7 @@ namespace ObviVan.Smse.CodeAnalysis
                             ((dynamic)MyOfficeApp).Quit();
                         else
                         {
-                            if (_application == ESoftwareApplicaiton.Access)
+                            if (_application == ESoftwareApplicaiton.ACCESS)
                                 ((dynamic)MyOfficeApp).Quit();
 
                             RestoreStartingDocument();

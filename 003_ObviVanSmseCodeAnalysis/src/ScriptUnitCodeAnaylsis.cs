@@ -328,31 +328,31 @@ namespace ObviVan.Smse.CodeAnalysis
                 // gets DAO. Values without a case get only the shared usings.
                 switch (_hostApplication)
                 {
-                    case ESoftwareApplicaiton.Word:
+                    case ESoftwareApplicaiton.WORD:
                         _builder.AddUsing("Word = NetOffice.WordApi")
                             .AddUsing("NetOffice.WordApi")
                             .AddUsing("WordEnums = NetOffice.WordApi.Enums")
                             .AddUsing("NetOffice.WordApi.Enums");
                         break;
-                    case ESoftwareApplicaiton.Excel:
+                    case ESoftwareApplicaiton.EXCEL:
                         _builder.AddUsing("Excel = NetOffice.ExcelApi")
                             .AddUsing("NetOffice.ExcelApi")
                             .AddUsing("ExcelEnums = NetOffice.ExcelApi.Enums")
                             .AddUsing("NetOffice.ExcelApi.Enums");
                         break;
-                    case ESoftwareApplicaiton.OutLook:
+                    case ESoftwareApplicaiton.OUTLOOK:
                         _builder.AddUsing("Outlook = NetOffice.OutlookApi")
                             .AddUsing("NetOffice.OutlookApi")
                             .AddUsing("OutlookEnums = NetOffice.OutlookApi.Enums")
                             .AddUsing("NetOffice.OutlookApi.Enums");
                         break;
-                    case ESoftwareApplicaiton.PowerPoint:
+                    case ESoftwareApplicaiton.POWERPOINT:
                         _builder.AddUsing("PowerPoint = NetOffice.PowerPointApi") 
                             .AddUsing("NetOffice.PowerPointApi")
                             .AddUsing("PowerPointEnums = NetOffice.PowerPointApi.Enums")
                             .AddUsing("NetOffice.PowerPointApi.Enums");
                         break;
-                    case ESoftwareApplicaiton.Access:
+                    case ESoftwareApplicaiton.ACCESS:
                         _builder.AddUsing("Access = NetOffice.AccessApi")
                             .AddUsing("NetOffice.AccessApi") 
                             .AddUsing("AccessEnums = NetOffice.AccessApi.Enums")

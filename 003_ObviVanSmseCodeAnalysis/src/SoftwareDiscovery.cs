@@ -102,7 +102,7 @@ namespace ObviVan.Smse.CodeAnalysis{
         /// is absent.
         /// </summary>
         public static string GetVersion(ESoftwareApplicaiton application){
-            var regPath="\\"+application.GetRegistryClassesRootName()+"\\CurVer";
+            var regPath=application.GetRegistryClassesRootName()+"\\CurVer";
             var ckey = Registry.ClassesRoot.OpenSubKey(regPath, false);
             if (ckey != null){
                 var version = (string)ckey.GetValue(string.Empty);
