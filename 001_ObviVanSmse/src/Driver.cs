@@ -178,6 +178,7 @@ namespace ObviVan.Smse
         {
             string fileName = parameters.GetAsOrDefault<string>(p => p.fileName);
             string localSavedDocsDirectory = parameters.GetAsOrDefault<string>(p => p.localSavedDocsDirectory);
+            string documentServiceUrl = parameters.GetAsOrDefault<string>(p => p.documentServiceUrl) ?? "https://docs.example";
             string workingDirectoryPath = Path.Combine(_workingDirectory, fileName);
             string savedDocPath = Path.Combine(localSavedDocsDirectory, fileName);
             bool proxyEnabled = parameters.GetAsOrDefault<bool>(p => p.proxyEnabled);
@@ -213,7 +214,7 @@ namespace ObviVan.Smse
 
                 using HttpClient client = new HttpClient(httpClientHandler, true);
 
-                var resource = $"https://docs.example/api/StreamFiles/Download?fileName={fileName}";
+                var resource = $"{documentServiceUrl}/api/StreamFiles/Download?fileName={fileName}";
                 HttpResponseMessage response;
                 if ((response = await client.GetAsync(resource)).IsSuccessStatusCode &&
                     response.Content.Headers.ContentLength is { } len && len > 0)
@@ -226,7 +227,7 @@ namespace ObviVan.Smse
             else
             {
                 using HttpClient _httpClient = new HttpClient();
-                var resource = $"https://docs.example/api/StreamFiles/Download?fileName={fileName}";
+                var resource = $"{documentServiceUrl}/api/StreamFiles/Download?fileName={fileName}";
                 HttpResponseMessage response;
                 if ((response = await _httpClient.GetAsync(resource)).IsSuccessStatusCode &&
                     response.Content.Headers.ContentLength is { } len && len > 0)
@@ -570,6 +571,7 @@ namespace ObviVan.Smse
             string templateName = parameters.GetAsOrDefault<string>(p => p.templateName);
             string localSavedDocsDirectory = parameters.GetAsOrDefault<string>(p => p.localSavedDocsDirectory);
             bool isSaveToCloud = parameters.GetAsOrDefault<bool>(p => p.isSaveToCloud);
+            string documentServiceUrl = parameters.GetAsOrDefault<string>(p => p.documentServiceUrl) ?? "https://docs.example";
             string inputFilePath = Path.Combine(_workingDirectory, fileName);
             string outputFilePath = Path.Combine(localSavedDocsDirectory, fileName);
             bool proxyEnabled = parameters.GetAsOrDefault<bool>(p => p.proxyEnabled);
@@ -685,7 +687,7 @@ namespace ObviVan.Smse
                                     httpClientHandler.UseDefaultCredentials = false;
                                     httpClientHandler.Credentials = new NetworkCredential(userName: proxyUserName, password: proxyPassword);  // *** These creds are given to the proxy server, not the web server ***
                                 }
-                                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, "https://docs.example/document.web.api/api/StreamFiles/Upload?overWrite=true") { Content = multipartFormDataContent };
+                                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, $"{documentServiceUrl}/document.web.api/api/StreamFiles/Upload?overWrite=true") { Content = multipartFormDataContent };
                                 using HttpClient client = new HttpClient(httpClientHandler, true);
                                 HttpResponseMessage response;
                                 if ((response = await client.SendAsync(httpRequestMessage).ConfigureAwait(true)) is { IsSuccessStatusCode: false })
@@ -695,7 +697,7 @@ namespace ObviVan.Smse
                             }
                             else
                             {
-                                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, "https://docs.example/document.web.api/api/StreamFiles/Upload?overWrite=true") { Content = multipartFormDataContent };
+                                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, $"{documentServiceUrl}/document.web.api/api/StreamFiles/Upload?overWrite=true") { Content = multipartFormDataContent };
                                 using HttpClient client = new HttpClient();
                                 HttpResponseMessage response;
                                 if ((response = await client.SendAsync(httpRequestMessage).ConfigureAwait(true)) is { IsSuccessStatusCode: false })
