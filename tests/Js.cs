@@ -56,6 +56,35 @@ namespace ObviVan.Smse.Tests
             return (Driver)new Startup().Invoke(Js(parameters)).GetAwaiter().GetResult();
         }
 
+        /// <summary>A member of an object the code hands back (anonymous objects among them).</summary>
+        public static object Prop(object value, string name)
+        {
+            return value.GetType().GetProperty(name)?.GetValue(value) ?? value.GetType().GetField(name)?.GetValue(value);
+        }
+
+        /// <summary>A Driver for a test of one program whose scripts compiled, attached to its program.</summary>
+        protected Driver Compiled(string application, int testId, params string[] scripts)
+        {
+            var driver = Start(new
+            {
+                application, testId, language = "en-US", workingDirectory = Working, caption = "Exam",
+                scripts = scripts.Select((script, i) => new { identifier = i + 1, authorScript = script }).ToArray()
+            });
+            var (compiled, messages) = ((bool, List<string>))Call(driver.InitializeScriptUnit);
+            Assert.True(compiled, string.Join("\n", messages));
+            Assert.Equal(true, Call(driver.AttachOrInstantiateInstance, new { force = false }));
+            return driver;
+        }
+
+        protected static object SetUp(Driver driver, int questionId, params string[] resources)
+        {
+            return Call(driver.TryInitializeScript, new
+            {
+                questionId, resources, templates = new string[0], resourceFolder = "", validationParamOrder = 0,
+                savedDocPath = "", isSetParamsOnly = false, translations = Translations("Dear Sir", "blue text")
+            });
+        }
+
         public static object Translations(string orange = "", string blue = "")
         {
             return new { orange = new[] { orange }, blue = new[] { blue }, green = new[] { "g" }, purple = new[] { "p" }, red = new[] { "r" }, yellow = new[] { "y" }, black = new[] { "k" } };

@@ -50,6 +50,7 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             _language = "en-US";
             ErrorsCollection = new List<string>();
+            Bag = new Dictionary<object, object>();
             Parameters = null;
             Translation = new TranslationsList();
             ParameterArchive = new List<(int, List<object>, string[])>();
