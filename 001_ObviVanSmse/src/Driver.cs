@@ -658,7 +658,7 @@ namespace ObviVan.Smse
                     {
                         try
                         {
-                            var multipartFormDataContent = new MultipartFormDataContent();
+                            using var multipartFormDataContent = new MultipartFormDataContent();
                             var streamContent = new StreamContent(File.Open(file, FileMode.Open));
                             streamContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("multipart/form-data");
                             streamContent.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data")
