@@ -55,7 +55,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
         /// <summary>
         /// Any failure reading Visible from the COM object is taken to mean the user closed the
-        /// application. Excell is never probed and counts as still running.
+        /// application. EXCEL is never probed and counts as still running.
         /// </summary>
         public bool DidUserQuitHostApp
         {
