@@ -117,12 +117,12 @@ namespace ObviVan.Smse.Tests
         public void KillProcessEndsTheProgramsProcessesByName()
         {
             Directory.CreateDirectory(Root);
-            var program = Path.Combine(Root, "winword");
+            var program = Path.Combine(Root, "excel");
             File.Copy("/bin/sleep", program);
             Process.Start("chmod", $"+x \"{program}\"").WaitForExit();
             var process = Process.Start(program, "60");
 
-            SoftwareDiscovery.KillProcess(ESoftwareApplicaiton.WORD).Wait();
+            SoftwareDiscovery.KillProcess(ESoftwareApplicaiton.EXCEL).Wait();
 
             Assert.True(process.WaitForExit(5000));
         }

@@ -118,7 +118,7 @@ namespace ObviVan.Smse.CodeAnalysis{
         /// partial kill is not reported.
         /// </summary>
         public static async Task KillProcess(ESoftwareApplicaiton app){
-            var processName = app.GetProcessName();
+            var processName = app.GetProcessName()?.Replace(".exe", "");
             if (string.IsNullOrEmpty(processName)) return;
             try{
                 await Task.Run(() =>{
