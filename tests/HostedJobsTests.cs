@@ -38,6 +38,10 @@ Return New Object() { text.Contains(CType(Parameters(2), List(Of String))(0)), t
             Assert.Equal(true, Prop(word, "success"));
             Assert.Equal("1.0", Prop(word, "version"));
             Assert.Null(Word.Application.GetActiveInstance(false));
+            var running = new Word.Application();
+            Assert.Equal("1.0", Prop(fromProgram("WORD").Result, "version"));
+            Assert.Same(running, Word.Application.GetActiveInstance(false));
+            running.Dispose();
 
             using (var key = Registry.ClassesRoot.CreateSubKey("Word.Application\\CurVer"))
                 key.SetValue("", "Word.Application.16");
@@ -54,6 +58,25 @@ Return New Object() { text.Contains(CType(Parameters(2), List(Of String))(0)), t
             var unknown = fromRegistry("Notepad").Result;
             Assert.Equal(false, Prop(unknown, "success"));
             Assert.Contains("'NONE'", (string)Prop(unknown, "message"));
+        }
+
+        [Fact]
+        public void ResolverLoadsOwnAndListedAssembliesFromTheLibraryFolder()
+        {
+            var folder = Path.GetDirectoryName(typeof(Driver).Assembly.Location);
+            var copy = Path.Combine(folder, "ObviVan.Smse.Copy.dll");
+            File.Copy(typeof(IScriptUnit).Assembly.Location, copy, true);
+            try
+            {
+                Assert.NotNull(Startup.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("ObviVan.Smse.Copy, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null")));
+            }
+            finally
+            {
+                File.Delete(copy);
+            }
+
+            Assert.Equal("OWC10Api", Startup.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("OWC10Api, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"))?.GetName().Name);
+            Assert.Null(Startup.CurrentDomain_AssemblyResolve(null, new ResolveEventArgs("Unlisted, Version=1.0.0.0")));
         }
 
         [Fact]

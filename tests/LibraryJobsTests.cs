@@ -47,11 +47,17 @@ namespace ObviVan.Smse.Tests
 
             var path = Path.Combine(Root, "Practice.dll");
             Directory.CreateDirectory(Root);
-            // Under Mono the file's emit stops at its Windows PDB, which has no writer there.
-            Assert.Equal(path, analysis.CompileCodeString(path));
-            Assert.True(File.Exists(path));
+            // Under Mono the file's emit stops at its Windows PDB, which has no writer there; a
+            // failed emit gives no path.
+            var written = analysis.CompileCodeString(path);
+            Assert.Equal(analysis.EmitDiagnostics.Any(d => d.Severity == "Error") ? null : path, written);
+
+            var plain = new DynamicQuestionBuilder().AddNamespace("ObviVan.Practice").AddClass("Plain").Build();
+            Assert.Contains("Partial Public Class Plain", plain);
+            Assert.DoesNotContain("Inherits", plain);
 
             var broken = Analysis("Return NoSuchThing");
+            Assert.Null(broken.CompileCodeString(path));
             Assert.Null(broken.CompileCodeString().Value.AssemblyBytes);
             var error = Assert.Single(broken.EmitDiagnostics, d => d.Severity == "Error");
             Assert.Equal("BC30451", error.Code);
@@ -133,6 +139,9 @@ namespace ObviVan.Smse.Tests
             Assert.Equal("System.String", typeof(string).AsTypeString());
             Assert.Equal("Dictionary<System.String,List<System.Int32>>", typeof(Dictionary<string, List<int>>).AsTypeString());
             Assert.Equal("System.Collections.Generic.List(Of System.Int32)", typeof(List<int>).AsTypeSyntax().NormalizeWhitespace().ToString());
+            Assert.Equal("System.Environment.SpecialFolder", typeof(Environment.SpecialFolder).AsTypeString());
+            Assert.Equal("Dictionary<System.String,System.Int32>.KeyCollection", typeof(Dictionary<string, int>.KeyCollection).AsTypeString());
+            Assert.Equal("System.Collections.Generic.Dictionary(Of System.String, System.Int32).KeyCollection", typeof(Dictionary<string, int>.KeyCollection).AsTypeSyntax().NormalizeWhitespace().ToString());
             Assert.Equal("Dictionary(Of String, List(Of Integer))", TypeSyntaxFactory.GetTypeSyntax("Dictionary", TypeSyntaxFactory.GetTypeSyntax("String"), TypeSyntaxFactory.GetTypeSyntax("List", "Integer")).NormalizeWhitespace().ToString());
         }
     }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using ObviVan.Smse.CodeAnalysis;
 using ObviVan.Smse.CodeAnalysis.Model;
@@ -76,6 +78,7 @@ namespace ObviVan.Smse.Tests
             Assert.True((ScriptResource)null == null);
             Assert.True(new ScriptResource(9, "a").CompareTo(new ScriptResource(1, "b")) < 0);
             Assert.True(new ScriptResource(1, null).CompareTo(new ScriptResource(2, "a")) < 0);
+            Assert.True(new ScriptResource(2, null).CompareTo(new ScriptResource(1, "a")) < 0);
             Assert.Equal("(3) null", new ScriptResource(3, null).ToString());
         }
 
@@ -98,6 +101,9 @@ namespace ObviVan.Smse.Tests
             Assert.Contains("sub/gone.docx", Assert.Single(word.ErrorsCollection));
             Assert.False(design.CopyResourcesToWorking("sub/gone.docx"));
             Assert.StartsWith("Failed to copy resource to working directory.", Assert.Single(design.ErrorsCollection));
+            File.WriteAllText(Path.Combine(Root, "blocked"), "");
+            var blocked = new AutodeskScriptUnit(ESoftwareApplicaiton.INVENTOR, "en-US", Path.Combine(Root, "blocked", "design"), Archive);
+            Assert.False(blocked.CopyResourcesToWorking("b.docx"));
         }
 
         [Fact]
@@ -145,6 +151,20 @@ namespace ObviVan.Smse.Tests
             Assert.False(unit.MoveHostWindow());
             Assert.True(unit.MoveHostWindow(800, 600, 1, 2));
             Assert.True(unit.MoveHostWindow());
+
+            // A program that is there gets the stored position again from an all-zero call.
+            var host = typeof(AutodeskScriptUnit).GetField("hostApp", BindingFlags.NonPublic | BindingFlags.Static);
+            dynamic program = new ExpandoObject();
+            host.SetValue(null, program);
+            try
+            {
+                Assert.True(unit.MoveHostWindow());
+                Assert.Equal(new object[] { 1, 2, 800, 600 }, new object[] { program.Left, program.Top, program.Width, program.Height });
+            }
+            finally
+            {
+                host.SetValue(null, null);
+            }
         }
 
         [Fact]

@@ -33,9 +33,9 @@ namespace ObviVan.Smse
 				var directoryName = Path.GetDirectoryName(currentAssembly);
 				if (directoryName != null)
 				{
-					// The full requested name, not the simple name, is joined to the folder, so a
-					// plain file of that name must exist there for this branch to load it.
-					var assemblyPath = Path.Combine(directoryName, args.Name);
+					// The simple name with ".dll" is joined to the folder, so a request by the full
+					// display name finds the file beside this assembly.
+					var assemblyPath = Path.Combine(directoryName, assemblyName + ".dll");
 					if (File.Exists(assemblyPath))
 					{
 						return Assembly.LoadFrom(assemblyPath);
@@ -81,19 +81,15 @@ namespace ObviVan.Smse
 					return null;
 				}
 
-				// Reaching this point stops in the debugger, or asks to attach one, before the
-				// fixed folder is tried.
+				// Reaching this point stops in the debugger only when one is already attached.
 				if (Debugger.IsAttached)
 				{
 					Debugger.Break();
 				}
-				else
-				{
-					Debugger.Launch();
-				}
 
-				const string assemblyFolder = @"C:\code\git\work\smse\application\packages\smse\assemblies\";
-				var dll = assemblyFolder + name;
+				// Listed dependencies are loaded from the folder of this assembly.
+				var assemblyFolder = Path.GetDirectoryName(typeof( Driver ).Assembly.Location);
+				var dll = Path.Combine(assemblyFolder, name);
 
 				return Assembly.LoadFrom(dll);
 			}
@@ -184,7 +180,8 @@ namespace ObviVan.Smse
 			}
 
 			// The resolver is attached before the driver is built so its dependencies can be
-			// found; each call that gets this far attaches it again.
+			// found; it is detached first, so repeated calls attach it once.
+			AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
 			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
 
 			var application = ESoftwareApplicaiton.NONE;

@@ -197,12 +197,11 @@ namespace ObviVan.Smse.CodeAnalysis
                 // Without a host the position is still stored and true is returned, so a later
                 // call can apply it.
                 if (!IsInitialized) return true;
-                // The arguments are applied as passed, so an all-zero call that replays a stored
-                // position still sends zeros to the host.
-                hostApp.Left = left;
-                hostApp.Top = top;
-                hostApp.Width = width;
-                hostApp.Height = height;
+                // The stored position is applied, so an all-zero call replays it.
+                hostApp.Left = _lastPosition.X;
+                hostApp.Top = _lastPosition.Y;
+                hostApp.Width = _lastPosition.Width;
+                hostApp.Height = _lastPosition.Height;
             }
             catch (Exception ex)
             {
@@ -278,7 +277,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 try
                 {
                     File.Copy(fileInfo.FullName, p.wd, true);
-
+                    return true;
                 }
                 catch (UnauthorizedAccessException e)
                 {
@@ -305,9 +304,8 @@ namespace ObviVan.Smse.CodeAnalysis
                     ErrorsCollection.Add("Failed to copy resource to working directory. from: '" + p.fi + "' to: '" + p.wd + "'\n" + $"IOException: {e.Message}");
                 }
 
-                // Copy exceptions are logged but still count as success here, so only a missing
-                // source file makes the method return false.
-                return true;
+                // A copy that threw is logged and counts as a failure.
+                return false;
             }).ToList();
             return subListResult.All(r => r);
         }

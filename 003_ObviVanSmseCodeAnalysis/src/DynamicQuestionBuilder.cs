@@ -80,8 +80,8 @@ End Function
 
         public DynamicQuestionBuilder AddClass(string name, string baseType = null)
         {
-            // A null baseType is passed straight to IdentifierName.
-            _class = _generator.ClassDeclaration(name, null, Accessibility.Public, DeclarationModifiers.Partial, _generator.IdentifierName(baseType));
+            // Without a baseType the class inherits nothing.
+            _class = _generator.ClassDeclaration(name, null, Accessibility.Public, DeclarationModifiers.Partial, baseType == null ? null : _generator.IdentifierName(baseType));
             return this;
         }
 

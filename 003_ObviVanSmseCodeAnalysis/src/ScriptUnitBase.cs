@@ -1196,7 +1196,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     // Documents are closed before the user's file is reopened, so only that file
                     // is open afterwards.
                     while (app.Documents.Count > 0)
-                        app.ActiveDocument.Close();
+                        app.ActiveDocument.Close(false);
                     SetCaption("Word");
                     app.Documents.Open(_originalDocumentPath);
                     break;

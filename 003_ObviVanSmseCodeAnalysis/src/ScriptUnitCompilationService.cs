@@ -148,8 +148,8 @@ namespace ObviVan.Smse.CodeAnalysis
             var xmlPath = path?.Replace("dll", "xml");
             if (!String.IsNullOrEmpty(path))
             {
-                // The result is not checked for success. The path is returned even when the emit
-                // failed, and the diagnostics are the only sign of that failure.
+                // The path is returned only when the emit succeeded; otherwise null, and the
+                // diagnostics tell why.
                 var result =
                     compilation.Emit(
                     path,
@@ -159,7 +159,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     result.Diagnostics
                         .Select(d => d.AsDiagnostic())
                         .ToList();
-                return path;
+                return result.Success ? path : null;
             }
 
             return null;

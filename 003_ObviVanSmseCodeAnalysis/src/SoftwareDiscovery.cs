@@ -18,9 +18,9 @@ namespace ObviVan.Smse.CodeAnalysis{
     public static class SoftwareDiscovery{
 
         /// <summary>
-        /// Attaches to a running instance if the NetOffice type offers a static GetActiveInstance,
-        /// otherwise starts a new one, reads its version and quits it. Returns null when no
-        /// instance can be had or the version is empty.
+        /// Attaches to a running instance if the NetOffice type offers a static GetActiveInstance
+        /// and reads its version, leaving it running; otherwise starts a new one, reads its version
+        /// and quits it. Returns null when no instance can be had or the version is empty.
         /// </summary>
         public static string GetVersion<TApp>(bool forDisplay=false) where TApp : class, ICOMObject, new(){
             dynamic existingApp = null;
@@ -29,8 +29,8 @@ namespace ObviVan.Smse.CodeAnalysis{
                 var apiInstanceMethod=typeof(TApp).GetMethod("GetActiveInstance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                 existingApp = apiInstanceMethod?.Invoke(null, new object[] {true});
                 // A missing GetActiveInstance method leaves existingApp null, so a new instance is
-                // started below.
-                quitEnabled = existingApp != null;
+                // started below; only that one is quit.
+                quitEnabled = existingApp == null;
             }
             catch (Exception){
                 // ignored
@@ -49,6 +49,8 @@ namespace ObviVan.Smse.CodeAnalysis{
             if (existingApp == null) return null;
 
             string strVersion = null;
+            // The user's running instance is only read.
+            if (!quitEnabled) strVersion = existingApp.Version;
             // Only the five handled application types are read; any other TApp yields null.
             if (quitEnabled){
                 object app = existingApp;

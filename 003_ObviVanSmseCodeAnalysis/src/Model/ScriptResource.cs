@@ -68,11 +68,11 @@ namespace ObviVan.Smse.CodeAnalysis.Model{
         #region Implementation of IComparable<in IScriptResource>
 
         /// <summary>
-        /// Orders by Resource when it is set, and by Id only when this Resource is null. A null
-        /// other throws.
+        /// Orders by Resource, a null Resource first, and by Id only when both Resources are null.
+        /// A null other throws.
         /// </summary>
         public int CompareTo(IScriptResource other){
-            var res = Resource != null ? Resource.CompareTo(other.Resource) : Id.CompareTo(other.Id);
+            var res = Resource != null || other.Resource != null ? string.Compare(Resource, other.Resource) : Id.CompareTo(other.Id);
             return res;
         }
 
