@@ -44,6 +44,8 @@ namespace ObviVan.Smse.Tests
             Assert.Null(list[-1]);
             list[7] = new List<string>();
             list["nowhere"] = new List<string>();
+            list.Insert(ETranslationLocation.BLACK, new List<string> { "b" });
+            Assert.Equal("b", list[6][0]);
             Assert.Equal(7, list.Count);
             Assert.Throws<NotSupportedException>(() => list.Add(new List<string>()));
             Assert.Throws<NotSupportedException>(() => list.RemoveAt(0));

@@ -384,7 +384,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                             // This restore matches CloseActiveDocuments, so quitting Outlook by
                             // either path returns the user's profile.
-                            if (!_outlookResources.Any(string.IsNullOrEmpty))
+                            if (_outlookResources != null && !_outlookResources.Any(string.IsNullOrEmpty))
                                 OutlookHelper.RestoreOutlook(_outlookResources[0], _outlookResources[1],
                                     _outlookResources[2], _outlookResources[3], _outlookResources[4]);
                             break;
@@ -455,7 +455,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                         // The user's Outlook profile and store are put back only when all five
                         // setup values are known.
-                        if (!_outlookResources.Any(string.IsNullOrEmpty))
+                        if (_outlookResources != null && !_outlookResources.Any(string.IsNullOrEmpty))
                             OutlookHelper.RestoreOutlook(_outlookResources[0], _outlookResources[1],
                                 _outlookResources[2], _outlookResources[3], _outlookResources[4]);
                         break;
@@ -473,9 +473,9 @@ namespace ObviVan.Smse.CodeAnalysis
 
                 // This matches the host by process name both with and without ".exe", and then
                 // sends ESC to each matching process to clear yes/no or save prompts.
-                var apps = Process.GetProcesses().Where(p => (p.SessionId == sessionId &&
-                              String.Equals(p.ProcessName, _application.GetProcessName(), StringComparison.CurrentCultureIgnoreCase)) ||
-                                                      String.Equals(p.ProcessName, _application.GetProcessName().Replace(".exe", ""), StringComparison.CurrentCultureIgnoreCase));
+                var apps = Process.GetProcesses().Where(p => p.SessionId == sessionId &&
+                              (String.Equals(p.ProcessName, _application.GetProcessName(), StringComparison.CurrentCultureIgnoreCase) ||
+                                                      String.Equals(p.ProcessName, _application.GetProcessName().Replace(".exe", ""), StringComparison.CurrentCultureIgnoreCase)));
 
                 foreach (var a in apps)
                 {
@@ -655,7 +655,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     {
                         // The explorer is maximized only when its state differs, which skips a
                         // redundant window change.
-                        if (app.ActiveExplorer() == null || app.ActiveExplorer().WindowState != OlWindowState.olMaximized)
+                        if (app.ActiveExplorer() != null && app.ActiveExplorer().WindowState != OlWindowState.olMaximized)
                             app.ActiveExplorer().WindowState = OlWindowState.olMaximized;
                         break;
                     }

@@ -185,10 +185,9 @@ namespace ObviVan.Smse.CodeAnalysis
             {
                 
 
-                // A pair holding null arrays, as Compile returns after a failed build, leads to a
-                // null AssemblyBytes here. Dereferencing it throws, and the catch below reports
-                // that.
-                if ((assemblyBytes?.AssemblyBytes.Length ?? 0) != 0)
+                // A pair holding null arrays, as Compile returns after a failed build, falls
+                // through to the path.
+                if ((assemblyBytes?.AssemblyBytes?.Length ?? 0) != 0)
                 {
                     a = System.Reflection.Assembly.Load(assemblyBytes?.AssemblyBytes,
                         assemblyBytes?.PdbBytes);

@@ -142,10 +142,8 @@ namespace ObviVan.Smse.CodeAnalysis
                 _includedAssemblyRefs,
                 new VisualBasicCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 
-            // Replace changes every "dll" in the path, including any in folder names, and not only
-            // the extension.
-            var pdbPath = path?.Replace("dll","pdb");
-            var xmlPath = path?.Replace("dll", "xml");
+            var pdbPath = Path.ChangeExtension(path, "pdb");
+            var xmlPath = Path.ChangeExtension(path, "xml");
             if (!String.IsNullOrEmpty(path))
             {
                 // The path is returned only when the emit succeeded; otherwise null, and the

@@ -105,7 +105,7 @@ namespace ObviVan.Smse.CodeAnalysis{
         /// </summary>
         public static string GetVersion(ESoftwareApplicaiton application){
             var regPath=application.GetRegistryClassesRootName()+"\\CurVer";
-            var ckey = Registry.ClassesRoot.OpenSubKey(regPath, false);
+            using var ckey = Registry.ClassesRoot.OpenSubKey(regPath, false);
             if (ckey != null){
                 var version = (string)ckey.GetValue(string.Empty);
                 version = version.Substring(version.LastIndexOf(".", StringComparison.Ordinal) + 1);

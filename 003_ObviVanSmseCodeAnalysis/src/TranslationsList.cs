@@ -107,11 +107,11 @@ namespace ObviVan.Smse.CodeAnalysis{
         }
 
         /// <summary>
-        /// Inserting at a valid index still grows the list by one and shifts later slots, so
-        /// location mapping moves; out-of-range indexes are ignored.
+        /// Size is fixed, so inserting at a valid index sets that slot; out-of-range indexes are
+        /// ignored.
         /// </summary>
         public void Insert(int index, IList<string> item){
-            if (index >= 0 && index < _list.Count) _list.Insert(index, item);
+            if (index >= 0 && index < _list.Count) _list[index] = item;
         }
 
         public void Insert(ETranslationLocation location, IList<string> item){
