@@ -269,7 +269,7 @@ namespace ObviVan.Smse.CodeAnalysis
             if (Diagnostics == null) return;
             foreach (var d in Diagnostics)
             {
-                Console.WriteLine(d as object);
+                Console.WriteLine(d);
             }
         }
 
@@ -280,10 +280,10 @@ namespace ObviVan.Smse.CodeAnalysis
             // true. Severity is compared by its name as a string.
             var ds = showHidden
                 ? EmitDiagnostics
-                : EmitDiagnostics.Where(d => (d as IDiagnosticInfo).DescriptorSeverity != "Hidden");
+                : EmitDiagnostics.Where(d => d.DescriptorSeverity != "Hidden");
             foreach (var d in ds)
             {
-                Console.WriteLine(d as object);
+                Console.WriteLine(d);
             }
         }
 

@@ -123,7 +123,7 @@ namespace ObviVan.Smse
             }
 
             _instance?.ActivateHostWindow();
-            (_instance as IScriptAuthoring)?.CloseActiveDocuments(false);
+            _instance?.CloseActiveDocuments(false);
             return await Task.FromResult(true);
         }
         public async Task<object> CloseAppImpl(object parameters)
@@ -143,7 +143,7 @@ namespace ObviVan.Smse
             }
 
             _instance?.ActivateHostWindow();
-            (_instance as IScriptAuthoring)?.CloseApp();
+            _instance?.CloseApp();
             return await Task.FromResult(true);
         }
         public async Task<object> CopyAllTestResourcesImpl(object parameters)
@@ -316,9 +316,9 @@ namespace ObviVan.Smse
                 results.Add(e.Message);
             }
 
-            (this.GetInstance<IScriptUnit>() as IDocuments)?.SetWorkingDirectory(this._workingDirectory);
-            (this.GetInstance<IScriptUnit>() as IInterop)?.SetLanguage(this._language);
-            (this.GetInstance<IScriptUnit>() as IDocuments)?.SetResourcesFolder(this._resourcesFolder);
+            this.GetInstance<IScriptUnit>()?.SetWorkingDirectory(this._workingDirectory);
+            this.GetInstance<IScriptUnit>()?.SetLanguage(this._language);
+            this.GetInstance<IScriptUnit>()?.SetResourcesFolder(this._resourcesFolder);
             (this.GetInstance<IScriptAuthoring>())?.SetCaption(this._caption);
             return await Task.FromResult((_instance != null, results));
         }
