@@ -89,16 +89,13 @@ namespace ObviVan.Smse.CodeAnalysis
                     switch (_application)
                     {
                         case ESoftwareApplicaiton.AUTOCAD:
-                            Type type = Type.GetTypeFromProgID("AutoCAD.Application", true);
-                            hostApp = Activator.CreateInstance(type, true);
+                            hostApp = Activator.CreateInstance(Type.GetTypeFromProgID("AutoCAD.Application", true), true);
                             break;
                         case ESoftwareApplicaiton.INVENTOR:
-                            Type type2 = Type.GetTypeFromProgID("Inventor.Application", true);
-                            hostApp = Activator.CreateInstance(type2, true);
+                            hostApp = Activator.CreateInstance(Type.GetTypeFromProgID("Inventor.Application", true), true);
                             break;
                         case ESoftwareApplicaiton.REVIT:
-                            Type type3 = Type.GetTypeFromProgID("Revit.Application", true);
-                            hostApp = Activator.CreateInstance(type3, true);
+                            hostApp = Activator.CreateInstance(Type.GetTypeFromProgID("Revit.Application", true), true);
                             break;
                         // Applications without a ProgID here report failure and leave any existing
                         // host unchanged.
@@ -254,8 +251,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     if (index > 1) name = r.Substring(index);
                 }
 
-                string wdName = Path.Combine(WorkingDirectory, name);
-                return (subResource, wdName);
+                return (subResource, Path.Combine(WorkingDirectory, name));
             }).ToList();
             // Copying continues even if the folder could not be made; each copy then fails and is
             // logged on its own.
@@ -263,11 +259,9 @@ namespace ObviVan.Smse.CodeAnalysis
                 ErrorsCollection.Add("failed to ensure working directory");
             List<bool> subListResult = transaction.Select(p =>
             {
-                string test = p.fi;
                 // Normalised to backslashes before checking existence; the error text keeps the
                 // original path.
-                test = test.Replace('/', '\\');
-                FileInfo fileInfo = new FileInfo(test);
+                FileInfo fileInfo = new FileInfo(p.fi.Replace('/', '\\'));
                 if (!fileInfo.Exists)
                 {
                     ErrorsCollection.Add("Failed to copy resource to working directory. from: '" + p.fi + "' to: '" + p.wd + "'");
@@ -331,7 +325,6 @@ namespace ObviVan.Smse.CodeAnalysis
             }
             string[] fileResouceNames = null;
             List<string> fixedTemplates = null;
-            bool hasArchievedEntry = false;
             var paramArchEntry = _GetSavedArgs(identifier);
             // A saved entry is reused unless validationParamOrder is 1, which always rebuilds the
             // file list and templates from the arguments.
@@ -346,7 +339,6 @@ namespace ObviVan.Smse.CodeAnalysis
                     // The first saved parameter is reset to false on every reuse; this writes into
                     // the archived list itself, since Parameters refers to the same list.
                     Parameters[0] = false;
-                    hasArchievedEntry = true;
                 }
             }
           
@@ -372,8 +364,7 @@ namespace ObviVan.Smse.CodeAnalysis
                         if (index > 1) name = r.Substring(index);
                     }
 
-                    string wdName = Path.Combine(WorkingDirectory, name);
-                    return wdName;
+                    return Path.Combine(WorkingDirectory, name);
                 }).ToList();
                 fixedTemplates.AddRange(fixedResourcesTemplates);
                 // Distinct removes a resource that is also listed as a template, keeping the first

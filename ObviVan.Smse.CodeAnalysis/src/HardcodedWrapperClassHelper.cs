@@ -102,9 +102,8 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             _app = app;
             TestId = testId;
-            // This list is replaced on the next line, so the caller's list is the one held. A null
-            // questionIds makes LoadWrapperClassPart4 throw.
-            QuestionIds = new List<long>();
+            // The caller's list is the one held. A null questionIds makes LoadWrapperClassPart4
+            // throw.
             QuestionIds = questionIds;
             _scripts = scripts;
             LoadAllAssemblyRefs();
@@ -170,7 +169,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
         private void LoadWrapperClassPart1()
         {
-            string wrapperClassPart1 = @"
+            _wrapperClassPart1 = @"
 Imports System
 Imports System.Linq
 Imports System.Reflection
@@ -193,7 +192,6 @@ Imports NetOffice.OfficeApi.Enums
 Imports Exception = System.Exception
 
 ";
-            _wrapperClassPart1 = wrapperClassPart1;
         }
 
         /// <summary>

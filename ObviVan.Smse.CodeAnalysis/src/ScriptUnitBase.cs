@@ -548,8 +548,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 this.ErrorsCollection.Add("failed to ensure working directory");
 
             var oo = paths.Select(p => {
-                var fn = p.Item1;
-                var fi = new FileInfo(fn);
+                var fi = new FileInfo(p.Item1);
                 if (!fi.Exists)
                 {
                     this.ErrorsCollection.Add("Failed to copy resource to working directory. from: '" + p.Item1 + "' to: '" + p.Item2 + "'");
@@ -1017,8 +1016,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
             try
             {
-                var result = validateMethod.Invoke();
-                return result;
+                return validateMethod.Invoke();
             }
             catch (System.Exception e) { Trace.TraceInformation(e.Message); }
             
@@ -1045,8 +1043,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
             try
             {
-                var result = validateMethod.Invoke();
-                return result;
+                return validateMethod.Invoke();
             }
             catch (System.Exception e) { Trace.TraceInformation(e.Message); }
 
@@ -1158,9 +1155,7 @@ namespace ObviVan.Smse.CodeAnalysis
             var fileName = _originalDocumentPath.Substring(_originalDocumentPath.LastIndexOf("\\") + 1);
             var filePaths = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 
-            var result = filePaths.FirstOrDefault(x => x.Contains(fileName));
-
-            return result;
+            return filePaths.FirstOrDefault(x => x.Contains(fileName));
         }
 
         internal void RestoreStartingDocument()

@@ -57,8 +57,7 @@ namespace ObviVan.Smse.CodeAnalysis
         /// </summary>
         public static string GetStrippedInstruction(string text, int substringSize = 0)
         {
-            var strippedText = text ;
-            strippedText = StripTags(strippedText);
+            var strippedText = StripTags(text);
             strippedText = StripColorTags(strippedText);
             return substringSize == 0 ? strippedText : strippedText.Substring(0, Math.Min(strippedText.Length, substringSize));
         }
@@ -128,11 +127,8 @@ namespace ObviVan.Smse.CodeAnalysis
 
                 EnsureWorkingDirectory();
 
-                foreach (var fp in files)
+                foreach (var (archiveFileName, workingFileName) in files)
                 {
-                    var archiveFileName = fp.archiveFileName;
-                    var workingFileName = fp.workingFileName;
-
                     var archiveFileInfo = new FileInfo(archiveFileName);
 
                     // Missing sample files are skipped silently, but their working paths are still

@@ -231,11 +231,7 @@ namespace ObviVan.Smse.CodeAnalysis
             try
             {
                 //Create an instance of the first type in the assembly
-                var type = types[0];
- 
-                var obj = Activator.CreateInstance(type);
-
-                return obj as IScriptUnit;
+                return Activator.CreateInstance(types[0]) as IScriptUnit;
             }
             catch (MissingMethodException)
             {

@@ -80,12 +80,10 @@ namespace ObviVan.Smse
                 || _application == ESoftwareApplicaiton.REVIT
                 || _application == ESoftwareApplicaiton.FUSION)
             {
-                var result = _adInstance?.AttachOrInstantiateHost("", parameters.GetAsOrDefault<bool>(p => p.force), true);
-                return await Task.FromResult(result);
+                return await Task.FromResult(_adInstance?.AttachOrInstantiateHost("", parameters.GetAsOrDefault<bool>(p => p.force), true));
             }
 
-            var _result = _instance?.AttachOrInstantiateHost("", parameters.GetAsOrDefault<bool>(p => p.force), true);
-            return await Task.FromResult(_result);
+            return await Task.FromResult(_instance?.AttachOrInstantiateHost("", parameters.GetAsOrDefault<bool>(p => p.force), true));
         }
 
 
@@ -159,8 +157,7 @@ namespace ObviVan.Smse
                     || _application == ESoftwareApplicaiton.REVIT
                     || _application == ESoftwareApplicaiton.FUSION)
                 {
-                    bool result = _adInstance.CopyResourcesToWorking(resources);
-                    return result;
+                    return _adInstance.CopyResourcesToWorking(resources);
                 }
                 return false;
             });
@@ -308,8 +305,7 @@ namespace ObviVan.Smse
             {
                 ScriptUnitCompilationService service = new ScriptUnitCompilationService(helpclass);
 
-                var compileResult = service.CompileV2(dllName, ref results);
-                _instance = compileResult;
+                _instance = service.CompileV2(dllName, ref results);
             }
             catch (Exception e)
             {
@@ -358,8 +354,7 @@ namespace ObviVan.Smse
 
                 _adInstance.CleanWorkingDirectory();
                 await Task.Delay(2000);
-                bool result = _adInstance.CopyResourcesToWorking(resources);
-                return result;
+                return _adInstance.CopyResourcesToWorking(resources);
             });
         }
         public async Task<object> TryInitializeScriptImpl(object parameters)
@@ -381,10 +376,9 @@ namespace ObviVan.Smse
                     || _application == ESoftwareApplicaiton.REVIT
                     || _application == ESoftwareApplicaiton.FUSION)
                 {
-                    var adInitResult = _adInstance.TryInitialize(
+                    return _adInstance.TryInitialize(
                                         questionId, resourcesFolder, resourcesParam, templates,
                                         true, validationParamOrder, savedDocPath, isSetParamsOnly);
-                    return adInitResult;
                 }
 
 
@@ -406,10 +400,9 @@ namespace ObviVan.Smse
                     return false;
                 }
 
-                var result = _instance.TryInitialize(
+                return _instance.TryInitialize(
                                     questionId, resourcesFolder, resourcesParam, translations, templates,
                                     true, validationParamOrder, savedDocPath, isSetParamsOnly);
-                return result;
             });
         }
         public async Task<object> TryValidateScriptImpl(object parameters)
@@ -432,8 +425,7 @@ namespace ObviVan.Smse
                     return false;
                 }
 
-                var result = _instance.TryValidate(questionId);
-                return result;
+                return _instance.TryValidate(questionId);
             });
         }
         public async Task<object> DownloadSampleDocsImpl(object parameters)

@@ -72,8 +72,7 @@ namespace ObviVan.Smse.CodeAnalysis.Model{
         /// A null other throws.
         /// </summary>
         public int CompareTo(IScriptResource other){
-            var res = Resource != null || other.Resource != null ? string.Compare(Resource, other.Resource) : Id.CompareTo(other.Id);
-            return res;
+            return Resource != null || other.Resource != null ? string.Compare(Resource, other.Resource) : Id.CompareTo(other.Id);
         }
 
         #endregion
