@@ -34,11 +34,11 @@ namespace ObviVan.Smse.CodeAnalysis
     public class HardcodedWrapperClassHelper
     {
         /// <summary>
-        /// Each type is listed only so that its assembly's location lands in References. The name
+        /// Each type is listed only so that its assembly's location lands in References. The alias
         /// column is never read here, so the repeated Word, Excel and other entries with aliases
         /// add no extra paths.
         /// </summary>
-        private readonly List<(Type asm, string name)> _assembliesTypes = new List<(Type asm, string name)>
+        private readonly List<(Type type, string assemblyAlias)> _assembliesTypes = new List<(Type type, string assemblyAlias)>
         {
             (typeof(String), null),
             (typeof(ScriptUnitCodeAnaylsis), null),
@@ -87,31 +87,30 @@ namespace ObviVan.Smse.CodeAnalysis
 
         public ESoftwareApplicaiton _app;
         public readonly (int id, string script)[] _scripts;
-        private string _wrapperClassPart1;
-        private string _wrapperClassPart2;
-        private string _wrapperClassPart3;
-        private string _wrapperClassPart4;
-        private string _wrapperClassPart5;
+        private string _commonImports;
+        private string _applicationImports;
+        private string _classDeclaration;
+        private string _constructor;
+        private string _questionFunctions;
 
         /// <summary>
-        /// The order matters: parts 3 to 5 read TestId, _app, QuestionIds and _scripts, so these
-        /// must be assigned before the Load calls. Part 5 also needs the concatenated parts 1 to 5
-        /// to exist before the clean-up runs.
+        /// The order matters: the class declaration, constructor and question functions read
+        /// TestId, _app, QuestionIds and _scripts, so these must be assigned before the Load calls.
+        /// All five pieces must exist before LoadFullValidationCode joins them and cleans them up.
         /// </summary>
         public HardcodedWrapperClassHelper(ESoftwareApplicaiton app, long testId, List<long> questionIds, (int id, string script)[] scripts)
         {
             _app = app;
             TestId = testId;
-            // The caller's list is the one held. A null questionIds makes LoadWrapperClassPart4
-            // throw.
+            // The caller's list is the one held. A null questionIds makes LoadConstructor throw.
             QuestionIds = questionIds;
             _scripts = scripts;
             LoadAllAssemblyRefs();
-            LoadWrapperClassPart1();
-            LoadWrapperClassPart2();
-            LoadWrapperClassPart3();
-            LoadWrapperClassPart4();
-            LoadWrapperClassPart5();
+            LoadCommonImports();
+            LoadApplicationImports();
+            LoadClassDeclaration();
+            LoadConstructor();
+            LoadQuestionFunctions();
             LoadFullValidationCode();
         }
 
@@ -120,7 +119,7 @@ namespace ObviVan.Smse.CodeAnalysis
             // Distinct runs before the blank-location filter. Assemblies loaded from memory report
             // an empty Location and are dropped, so they never reach the set.
             IEnumerable<string> paths = _assembliesTypes
-                .Select(a => a.asm.Assembly.Location)
+                .Select(a => a.type.Assembly.Location)
                 .Distinct()
                 .Where(loc => !string.IsNullOrWhiteSpace(loc))
                 .Concat(new[]
@@ -167,9 +166,9 @@ namespace ObviVan.Smse.CodeAnalysis
 
         }
 
-        private void LoadWrapperClassPart1()
+        private void LoadCommonImports()
         {
-            _wrapperClassPart1 = @"
+            _commonImports = @"
 Imports System
 Imports System.Linq
 Imports System.Reflection
@@ -197,42 +196,42 @@ Imports Exception = System.Exception
         /// <summary>
         /// The += appends to a field that starts as null, and string concatenation treats null as
         /// empty. The constructor calls this only once. An application value not listed in the
-        /// switch leaves this part null, so the class gets no application-specific Imports.
+        /// switch leaves these Imports null, so the class gets no application-specific Imports.
         /// </summary>
-        private void LoadWrapperClassPart2()
+        private void LoadApplicationImports()
         {
             switch (_app)
             {
                 case ESoftwareApplicaiton.WORD:
-                    _wrapperClassPart2 += @"
+                    _applicationImports += @"
 Imports Word = NetOffice.WordApi
 Imports NetOffice.WordApi
 Imports WordEnums = NetOffice.WordApi.Enums
 Imports NetOffice.WordApi.Enums";
                     break;
                 case ESoftwareApplicaiton.EXCEL:
-                    _wrapperClassPart2 += @"
+                    _applicationImports += @"
 Imports Excel = NetOffice.ExcelApi
 Imports NetOffice.ExcelApi
 Imports ExcelEnums = NetOffice.ExcelApi.Enums
 Imports NetOffice.ExcelApi.Enums";
                     break;
                 case ESoftwareApplicaiton.OUTLOOK:
-                    _wrapperClassPart2 += @"
+                    _applicationImports += @"
 Imports Outlook = NetOffice.OutlookApi
 Imports NetOffice.OutlookApi
 Imports OutlookEnums = NetOffice.OutlookApi.Enums
 Imports NetOffice.OutlookApi.Enums";
                     break;
                 case ESoftwareApplicaiton.POWERPOINT:
-                    _wrapperClassPart2 += @"
+                    _applicationImports += @"
 Imports PowerPoint = NetOffice.PowerPointApi
 Imports NetOffice.PowerPointApi
 Imports PowerPointEnums = NetOffice.PowerPointApi.Enums
 Imports NetOffice.PowerPointApi.Enums";
                     break;
                 case ESoftwareApplicaiton.ACCESS:
-                    _wrapperClassPart2 += @"
+                    _applicationImports += @"
 Imports Access = NetOffice.AccessApi
 Imports NetOffice.AccessApi
 Imports AccessEnums = NetOffice.AccessApi.Enums
@@ -247,11 +246,11 @@ Imports DAO = NetOffice.DAOApi";
         /// DynamicTest42. An unlisted application leaves inheritFrom empty, which produces
         /// "ScriptUnitBase(Of )" and will not compile.
         /// </summary>
-        private void LoadWrapperClassPart3()
+        private void LoadClassDeclaration()
         {
-            _wrapperClassPart3 += @"
+            _classDeclaration += @"
 Namespace ObviVan.Smse.Interop";
-            _wrapperClassPart3 += $@"
+            _classDeclaration += $@"
     Public Partial Class DynamicTest{TestId}";
             String inheritFrom = "";
             switch (_app)
@@ -273,37 +272,37 @@ Namespace ObviVan.Smse.Interop";
                     break;
             }
 
-            _wrapperClassPart3 += @"
+            _classDeclaration += @"
         Inherits ScriptUnitBase(Of " + inheritFrom + ")";
         }
 
         /// <summary>
-        /// Each id registers a delegate to a function that part 5 emits with the same id. Both
-        /// loops walk QuestionIds in the same order, so every AddressOf has a matching Question
-        /// function.
+        /// Each id registers a delegate to a function that LoadQuestionFunctions emits with the same
+        /// id. Both loops walk QuestionIds in the same order, so every AddressOf has a matching
+        /// Question function.
         /// </summary>
-        private void LoadWrapperClassPart4()
+        private void LoadConstructor()
         {
-            _wrapperClassPart4 += @"
+            _constructor += @"
             Public Sub New()";
 
             foreach (var qid in QuestionIds)
             {
-                _wrapperClassPart4 += $@"
+                _constructor += $@"
                 AddValidateFunc({qid}, AddressOf Question{qid})";
             }
 
-            _wrapperClassPart4 += @"
+            _constructor += @"
             End Sub";
         }
 
-        private void LoadWrapperClassPart5()
+        private void LoadQuestionFunctions()
         {
             foreach (var qid in QuestionIds)
             {
                 // The Parameters guard runs before the author's script, so a script never executes
                 // with Parameters set to Nothing.
-                _wrapperClassPart5 += $@"
+                _questionFunctions += $@"
                 Public Function Question{qid}() As Object
                     If Parameters Is Nothing Then
                         Return Nothing
@@ -314,12 +313,12 @@ Namespace ObviVan.Smse.Interop";
                 // If no script has this id, FirstOrDefault returns null and the function body is
                 // empty apart from the guard. If several scripts share an id, only the first is
                 // used.
-                _wrapperClassPart5 += _scripts.Where(s => s.id == qid).Select(s => s.script).FirstOrDefault();
-                _wrapperClassPart5 += @"
+                _questionFunctions += _scripts.Where(s => s.id == qid).Select(s => s.script).FirstOrDefault();
+                _questionFunctions += @"
                 End Function";
             }
 
-            _wrapperClassPart5 += @"
+            _questionFunctions += @"
 
 End Class
 End Namespace";
@@ -327,10 +326,10 @@ End Namespace";
 
         private void LoadFullValidationCode()
         {
-            FullValidationCode = _wrapperClassPart1 + _wrapperClassPart2 
-                                                    + _wrapperClassPart3 
-                                                    + _wrapperClassPart4 
-                                                    + _wrapperClassPart5;
+            FullValidationCode = _commonImports + _applicationImports 
+                                                    + _classDeclaration 
+                                                    + _constructor 
+                                                    + _questionFunctions;
             CleanAuthorScriptCode();
         }
 
