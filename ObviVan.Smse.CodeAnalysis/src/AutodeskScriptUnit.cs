@@ -214,7 +214,7 @@ namespace ObviVan.Smse.CodeAnalysis
             if (!target.Exists) return false;
             // Counts files that could not be deleted; subfolders are never touched, and the method
             // is true only when every file went.
-            int failedSubResourceException = 0;
+            int failedDeletes = 0;
             foreach (FileInfo fi in target.GetFiles())
             {
                 try
@@ -223,11 +223,11 @@ namespace ObviVan.Smse.CodeAnalysis
                 }
                 catch (Exception)
                 {
-                    failedSubResourceException++;
+                    failedDeletes++;
                 }
             }
 
-            return failedSubResourceException == 0;
+            return failedDeletes == 0;
         }
 
         public bool CopyResourcesToWorking(params string[] resources)
@@ -304,7 +304,7 @@ namespace ObviVan.Smse.CodeAnalysis
             return subListResult.All(r => r);
         }
 
-        private (int, List<object>, string[]) _GetSavedArgs(int questionId)
+        private (int, List<object>, string[]) GetSavedArgs(int questionId)
         {
             // FirstOrDefault on a list of value tuples yields a default tuple, not null, when
             // nothing matches; the Item2 null check is what separates "not found" from a real
@@ -323,14 +323,14 @@ namespace ObviVan.Smse.CodeAnalysis
             {
                 savedDocPath = "";
             }
-            string[] fileResouceNames = null;
+            string[] fileResourceNames = null;
             List<string> fixedTemplates = null;
-            var paramArchEntry = _GetSavedArgs(identifier);
+            var paramArchEntry = GetSavedArgs(identifier);
             // A saved entry is reused unless validationParamOrder is 1, which always rebuilds the
             // file list and templates from the arguments.
             if (paramArchEntry.Item2 != null && paramArchEntry.Item1 == identifier && validationParamOrder != 1)
             {
-                fileResouceNames = paramArchEntry.Item3;
+                fileResourceNames = paramArchEntry.Item3;
                 Parameters = paramArchEntry.Item2;
                 if (paramArchEntry.Item2.Count >= 2)
                     fixedTemplates = paramArchEntry.Item2[1] as List<string>;
@@ -342,15 +342,15 @@ namespace ObviVan.Smse.CodeAnalysis
                 }
             }
           
-            if (fileResouceNames == null)
-                fileResouceNames = resouces.Select(res => res.Replace("/","\\")).ToArray();
+            if (fileResourceNames == null)
+                fileResourceNames = resouces.Select(res => res.Replace("/","\\")).ToArray();
             if (fixedTemplates == null)
             {
                 fixedTemplates = templates.Select(res => Path.Combine(WorkingDirectory, res))
                     .ToList();
                 // Must derive working-folder names exactly as CopyResourcesToWorking does, so the
                 // file opened below is the one that was copied there.
-                List<string> fixedResourcesTemplates = fileResouceNames.Select(r =>
+                List<string> fixedResourcesTemplates = fileResourceNames.Select(r =>
                 {
                     int index = r.LastIndexOf("/", StringComparison.Ordinal) + 1;
                     string name = r;

@@ -26,8 +26,8 @@ namespace ObviVan.Smse.CodeAnalysis
 
         public DynamicQuestionBuilder(string providedCode = null)
         {
-            var ws = new AdhocWorkspace();
-            _generator = SyntaxGenerator.GetGenerator(ws, "Visual Basic");
+            var workspace = new AdhocWorkspace();
+            _generator = SyntaxGenerator.GetGenerator(workspace, "Visual Basic");
             // Supplying code switches Build to parse-only mode: the namespace, class and method
             // builders are then ignored.
             if (!string.IsNullOrEmpty(providedCode)) Code = providedCode;
@@ -129,17 +129,17 @@ End Function
                 if (_namespace != null) nodeList.Add(_namespace);
                 else if (_class != null) nodeList.Add(_class);
 
-                var dyn = _generator.CompilationUnit(nodeList);
+                var compilationUnit = _generator.CompilationUnit(nodeList);
                 // Diagnostics are taken before the whitespace is normalized, so their positions
                 // refer to the unformatted tree.
-                Diagnostics = dyn.GetDiagnostics().Select(d=>d.AsDiagnostic()).ToList();
-                Code = dyn.NormalizeWhitespace("    ").GetText(Encoding.UTF8).ToString();
+                Diagnostics = compilationUnit.GetDiagnostics().Select(d=>d.AsDiagnostic()).ToList();
+                Code = compilationUnit.NormalizeWhitespace("    ").GetText(Encoding.UTF8).ToString();
             }
             else
             {
                 // we already have provided code
-                var parseUsings = SyntaxFactory.ParseCompilationUnit(Code);
-                Diagnostics = parseUsings.GetDiagnostics().Select(d => d.AsDiagnostic()).ToList();
+                var compilationUnit = SyntaxFactory.ParseCompilationUnit(Code);
+                Diagnostics = compilationUnit.GetDiagnostics().Select(d => d.AsDiagnostic()).ToList();
             }
 
             return Code;

@@ -19,7 +19,7 @@ using NetOffice.OfficeApi.Enums;
 using NetOffice.OutlookApi.Enums;
 using NetOffice.PowerPointApi.Enums;
 using NetOffice.WordApi.Enums;
-using App = NetOffice.AccessApi.Application;
+using Access = NetOffice.AccessApi;
 using Excel = NetOffice.ExcelApi;
 using Outlook = NetOffice.OutlookApi;
 using PowerPoint = NetOffice.PowerPointApi;
@@ -64,7 +64,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 _application = ESoftwareApplicaiton.EXCEL;
             else if (typeof(TApp) == typeof(PowerPoint.Application))
                 _application = ESoftwareApplicaiton.POWERPOINT;
-            else if (typeof(TApp) == typeof(App))
+            else if (typeof(TApp) == typeof(Access.Application))
                 _application = ESoftwareApplicaiton.ACCESS;
             else if (typeof(TApp) == typeof(Outlook.Application))
                 _application = ESoftwareApplicaiton.OUTLOOK;
@@ -158,11 +158,11 @@ namespace ObviVan.Smse.CodeAnalysis
                         // Outlook and PowerPoint windows are found through their process
                         // main-window title. When the process is not running, the last known
                         // handle is returned unchanged.
-                        Process[] pname = Process.GetProcessesByName("OUTLOOK");
-                        if (pname.Length == 0)
+                        Process[] outlookProcesses = Process.GetProcessesByName("OUTLOOK");
+                        if (outlookProcesses.Length == 0)
                             return _hwnd;
-                        var outllookTitle = pname[0]?.MainWindowTitle;
-                        if (!string.IsNullOrEmpty(outllookTitle)) _hwnd = NativeMethods.GetWindowByCaption(outllookTitle);
+                        var outlookTitle = outlookProcesses[0]?.MainWindowTitle;
+                        if (!string.IsNullOrEmpty(outlookTitle)) _hwnd = NativeMethods.GetWindowByCaption(outlookTitle);
                         break;
                     case ESoftwareApplicaiton.ACCESS:
                         _hwnd = GetAccessApplicationHwnd();
@@ -369,7 +369,7 @@ namespace ObviVan.Smse.CodeAnalysis
                             app.Dispose();
                             break;
                         }
-                        case App app:
+                        case Access.Application app:
                         {
                             app.Quit(AcQuitOption.acQuitSaveNone);
                             app.Dispose();
@@ -439,7 +439,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                         break;
                     }
-                    case App app:
+                    case Access.Application app:
                         try { app.CloseCurrentDatabase(); }
                         catch (System.Exception) { }
                         break;
@@ -547,7 +547,7 @@ namespace ObviVan.Smse.CodeAnalysis
             if (!success)
                 this.ErrorsCollection.Add("failed to ensure working directory");
 
-            var oo = paths.Select(p => {
+            var copied = paths.Select(p => {
                 var fi = new FileInfo(p.Item1);
                 if (!fi.Exists)
                 {
@@ -563,7 +563,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
             // ToList runs every copy before the check, so one missing file does not stop the rest
             // from being copied. The result is true only if all of them were copied.
-            return oo.All(r => r);
+            return copied.All(r => r);
         }
 
         public bool EnsureWorkingDirectory()
@@ -588,7 +588,7 @@ namespace ObviVan.Smse.CodeAnalysis
         public IntPtr GetAccessApplicationHwnd()
         {
             if (MyOfficeApp == null) return IntPtr.Zero;
-            if (MyOfficeApp is App app)
+            if (MyOfficeApp is Access.Application app)
             {
                 try
                 {
@@ -643,7 +643,7 @@ namespace ObviVan.Smse.CodeAnalysis
                         app.Visible = MsoTriState.msoTrue;
                         break;
                     }
-                    case App app:
+                    case Access.Application app:
                     {
                         app.RunCommand(AcCommand.acCmdAppMaximize);
                         try { app.Visible = true; }
@@ -691,7 +691,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                         app.WindowState = PpWindowState.ppWindowMinimized;
                         break;
-                    case App app:
+                    case Access.Application app:
                         app.RunCommand(AcCommand.acCmdAppMinimize);
                         break;
                     case Outlook.Application app:
@@ -748,7 +748,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     case PowerPoint.Application app:
                         app.WindowState = PpWindowState.ppWindowNormal;
                         break;
-                    case App app:
+                    case Access.Application app:
                         app.RunCommand(AcCommand.acCmdAppRestore);
                         break;
                     case Outlook.Application app:
@@ -785,7 +785,7 @@ namespace ObviVan.Smse.CodeAnalysis
                         app.ActivePresentation.SaveAs(path, PpSaveAsFileType.ppSaveAsOpenXMLPresentation);
                         app.DisplayAlerts = PpAlertLevel.ppAlertsAll;
                         break;
-                    case App app:
+                    case Access.Application app:
                         app.DoCmd.SetWarnings(false);
                         app.DoCmd.Save();
                         // For Access, the second parameter names a file that is copied over the
@@ -859,7 +859,7 @@ namespace ObviVan.Smse.CodeAnalysis
         {
             if (MyOfficeApp == null)  return;
 
-            if (MyOfficeApp is App app)
+            if (MyOfficeApp is Access.Application app)
             {
                 // Access ignores the argument and records the path of the currently open database.
                 try { _userSavePath = app.CurrentDb().Name; }
@@ -895,7 +895,7 @@ namespace ObviVan.Smse.CodeAnalysis
             List<string> saveDocuments = null;
             var isStartDocOverwritten = false;
 
-            var savedArgs = _GetSavedArgs(identifier);
+            var savedArgs = GetSavedArgs(identifier);
             // A question that already has archived arguments reuses its resources, parameter list
             // and document list. The exception is validationParamOrder 1, which always rebuilds
             // the list because its layout differs.
@@ -1064,7 +1064,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 case PowerPoint.Application app:
                     fullName = app.ActivePresentation?.FullName;
                     break;
-                case App app:
+                case Access.Application app:
                     fullName = app.CurrentProject.FullName;
                     break;
             }
@@ -1141,7 +1141,7 @@ namespace ObviVan.Smse.CodeAnalysis
 
                     app.ActivePresentation?.Close();
                     break;
-                case App app:
+                case Access.Application app:
                     try { app.CloseCurrentDatabase(); }
                     catch (System.Exception) { }
                     break;
@@ -1214,7 +1214,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     SetCaption("PowerPoint");
                     app.Presentations.Open(_originalDocumentPath);
                     break;
-                case App app:
+                case Access.Application app:
                     // Access has no starting document to reopen. Only the exam database is closed.
                     try { app.CloseCurrentDatabase(); }
                     catch (System.Exception e) { Console.WriteLine(e); }
@@ -1222,7 +1222,7 @@ namespace ObviVan.Smse.CodeAnalysis
             }
         }
 
-        private (int, List<object>, string[]) _GetSavedArgs(int questionId)
+        private (int, List<object>, string[]) GetSavedArgs(int questionId)
         {
             var result = ParameterArchive?.FirstOrDefault(pa => pa.Item1 == questionId);
 

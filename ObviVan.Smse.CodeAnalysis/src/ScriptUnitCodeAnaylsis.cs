@@ -143,10 +143,10 @@ namespace ObviVan.Smse.CodeAnalysis
         /// </summary>
         public IScriptUnit CompileCodeStringV2(ref List<string> messages, HardcodedWrapperClassHelper wrapperClass, bool trace = false)
         {
-            var c = new ScriptUnitCompilationService(wrapperClass);
-            var b =c.CompileV2(_generatedAssemblyName, ref messages);
-            EmitDiagnostics = c.GetEmitDiagnosticInfos();
-            return b;
+            var service = new ScriptUnitCompilationService(wrapperClass);
+            var unit = service.CompileV2(_generatedAssemblyName, ref messages);
+            EmitDiagnostics = service.GetEmitDiagnosticInfos();
+            return unit;
         }
        
         /// <summary>
@@ -156,20 +156,20 @@ namespace ObviVan.Smse.CodeAnalysis
         /// </summary>
         public (byte[] AssemblyBytes, byte[] PdbBytes)? CompileCodeString(bool trace = false)
         {
-            var c = new ScriptUnitCompilationService(CodeString, MetadataAssemblyReferences);
-            var a =c.Compile(_generatedAssemblyName); 
-            EmitDiagnostics = c.GetEmitDiagnosticInfos();
-            if(trace) Console.WriteLine($@"compiled bytes: {a?.AssemblyBytes?.Length ?? 0}");
-            return a;
+            var service = new ScriptUnitCompilationService(CodeString, MetadataAssemblyReferences);
+            var bytes = service.Compile(_generatedAssemblyName); 
+            EmitDiagnostics = service.GetEmitDiagnosticInfos();
+            if(trace) Console.WriteLine($@"compiled bytes: {bytes?.AssemblyBytes?.Length ?? 0}");
+            return bytes;
         }
         
         public String CompileCodeString(String generatedAssemblyPath, bool trace = false)
         {
-            var c = new ScriptUnitCompilationService(CodeString, MetadataAssemblyReferences);
-            var a = c.Compile(_generatedAssemblyName, generatedAssemblyPath);
-            EmitDiagnostics = c.GetEmitDiagnosticInfos();
-            if(trace) Console.WriteLine(@"compiled path: " + a);
-            return a;
+            var service = new ScriptUnitCompilationService(CodeString, MetadataAssemblyReferences);
+            var compiledPath = service.Compile(_generatedAssemblyName, generatedAssemblyPath);
+            EmitDiagnostics = service.GetEmitDiagnosticInfos();
+            if(trace) Console.WriteLine(@"compiled path: " + compiledPath);
+            return compiledPath;
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace ObviVan.Smse.CodeAnalysis
         public IScriptUnit GetInstance((byte[] AssemblyBytes, byte[] PdbBytes)? assemblyBytes = null, string path = null)
         {
             if (assemblyBytes == null && string.IsNullOrEmpty(path)) return null;
-            System.Reflection.Assembly a = null;
+            System.Reflection.Assembly assembly = null;
             try
             {
                 
@@ -189,12 +189,12 @@ namespace ObviVan.Smse.CodeAnalysis
                 // through to the path.
                 if ((assemblyBytes?.AssemblyBytes?.Length ?? 0) != 0)
                 {
-                    a = System.Reflection.Assembly.Load(assemblyBytes?.AssemblyBytes,
+                    assembly = System.Reflection.Assembly.Load(assemblyBytes?.AssemblyBytes,
                         assemblyBytes?.PdbBytes);
                 }
                 else if(!String.IsNullOrEmpty(path))
                 {
-                    a = System.Reflection.Assembly.LoadFile(path);
+                    assembly = System.Reflection.Assembly.LoadFile(path);
                 }
             }
             catch (Exception e)
@@ -202,7 +202,7 @@ namespace ObviVan.Smse.CodeAnalysis
                 Console.WriteLine(e);
             }
 
-            if (a == null)
+            if (assembly == null)
             {
                 Console.WriteLine("cannot load assembly");
                 return null;
@@ -215,7 +215,7 @@ namespace ObviVan.Smse.CodeAnalysis
             {
                 // GetTypes throws when any type cannot be loaded, so one bad type leaves the
                 // assembly with no usable types.
-                types = a.GetTypes();
+                types = assembly.GetTypes();
             }
             catch (Exception e)
             {

@@ -38,7 +38,7 @@ namespace ObviVan.Smse.CodeAnalysis
         {
 
             IScriptUnit result = null;
-            using (var argcp = new Microsoft.VisualBasic.VBCodeProvider())
+            using (var provider = new Microsoft.VisualBasic.VBCodeProvider())
             {
                 var param = new System.CodeDom.Compiler.CompilerParameters {GenerateInMemory = true};
                 foreach (var reference in _wrapperClass.References)
@@ -46,16 +46,16 @@ namespace ObviVan.Smse.CodeAnalysis
                     param.ReferencedAssemblies.Add(reference);
                 }
                 
-                var result2 = argcp.CompileAssemblyFromSource(
+                var compilerResults = provider.CompileAssemblyFromSource(
                     param,
                     _wrapperClass.FullValidationCode
                     );
 
                 // Only errors are copied into messages; warnings are dropped. An instance is still
                 // attempted afterwards even when errors were reported.
-                if (result2?.Errors.HasErrors == true)
+                if (compilerResults?.Errors.HasErrors == true)
                 {
-                    foreach (System.CodeDom.Compiler.CompilerError cerr in result2.Errors)
+                    foreach (System.CodeDom.Compiler.CompilerError cerr in compilerResults.Errors)
                     {
                         if(!cerr.IsWarning)messages.Add(cerr.ErrorText);
                     }
@@ -70,7 +70,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     var dllNameTrimmed = assemblyName.Substring(0, assemblyName.LastIndexOf(".dll"));
                     // CompiledAssembly can throw when compilation failed; that exception is also
                     // turned into a message.
-                    result = result2?.CompiledAssembly.CreateInstance(dllNameTrimmed) as IScriptUnit;
+                    result = compilerResults?.CompiledAssembly.CreateInstance(dllNameTrimmed) as IScriptUnit;
                 }
                 catch (Exception e)
                 {
@@ -91,11 +91,11 @@ namespace ObviVan.Smse.CodeAnalysis
             if (!_includedAssemblyRefs.Any()) return null;
             
 
-            var syntaxree = VisualBasicSyntaxTree.ParseText(
+            var syntaxTree = VisualBasicSyntaxTree.ParseText(
                 _code,
                 new Microsoft.CodeAnalysis.VisualBasic.VisualBasicParseOptions(Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Latest));
 
-            var compilation = VisualBasicCompilation.Create(assemblyName, new[] {syntaxree},
+            var compilation = VisualBasicCompilation.Create(assemblyName, new[] {syntaxTree},
                 _includedAssemblyRefs,
                 new VisualBasicCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 
@@ -134,11 +134,11 @@ namespace ObviVan.Smse.CodeAnalysis
             if (!_includedAssemblyRefs.Any()) return null;
             
 
-            SyntaxTree syntaxree = VisualBasicSyntaxTree.ParseText(
+            SyntaxTree syntaxTree = VisualBasicSyntaxTree.ParseText(
                 _code,
                 new Microsoft.CodeAnalysis.VisualBasic.VisualBasicParseOptions(Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Latest));
 
-            Microsoft.CodeAnalysis.VisualBasic.VisualBasicCompilation compilation = VisualBasicCompilation.Create(assemblyName, new[] {syntaxree},
+            Microsoft.CodeAnalysis.VisualBasic.VisualBasicCompilation compilation = VisualBasicCompilation.Create(assemblyName, new[] {syntaxTree},
                 _includedAssemblyRefs,
                 new VisualBasicCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 

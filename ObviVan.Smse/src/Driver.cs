@@ -64,10 +64,10 @@ namespace ObviVan.Smse
         public Func<object, Task<object>> CopyAllTestResources => CopyAllTestResourcesImpl;
         public Func<object, Task<object>> EnsureSavedProjectFile => EnsureSavedProjectFileImpl;
         public Func<object, Task<object>> GetErrors => GetErrorsImpl;
-        public Func<object, Task<object>> InitializeScriptUnit => InitializeScriptUnitV2Imp;
+        public Func<object, Task<object>> InitializeScriptUnit => InitializeScriptUnitV2Impl;
         public Func<object, Task<object>> MoveHostWindow => MoveHostWindowImpl;
         public Func<object, Task<object>> QuitAndDispose => DisposeImpl;
-        public Func<object, Task<object>> RefreshAllResources => RefreshAllResourcesImp;
+        public Func<object, Task<object>> RefreshAllResources => RefreshAllResourcesImpl;
         public Func<object, Task<object>> SaveProjectFile => SaveProjectFileImpl;
         public Func<object, Task<object>> TryInitializeScript => TryInitializeScriptImpl;
         public Func<object, Task<object>> TryValidateScript => TryValidateScriptImpl;
@@ -269,7 +269,7 @@ namespace ObviVan.Smse
 
             return _instance as T;
         }
-        public async Task<object> InitializeScriptUnitV2Imp(object parameters)
+        public async Task<object> InitializeScriptUnitV2Impl(object parameters)
         {
             List<string> results = new List<string>();
             if (_application == ESoftwareApplicaiton.AUTOCAD
@@ -299,11 +299,11 @@ namespace ObviVan.Smse
                 _questionIds.Add(questionId);
             }
 
-            var helpclass = new HardcodedWrapperClassHelper(_application, _testId, _questionIds, _scripts);
+            var wrapperClass = new HardcodedWrapperClassHelper(_application, _testId, _questionIds, _scripts);
 
             try
             {
-                ScriptUnitCompilationService service = new ScriptUnitCompilationService(helpclass);
+                ScriptUnitCompilationService service = new ScriptUnitCompilationService(wrapperClass);
 
                 _instance = service.CompileV2(dllName, ref results);
             }
@@ -346,7 +346,7 @@ namespace ObviVan.Smse
                 return true;
             });
         }
-        public async Task<object> RefreshAllResourcesImp(object parameters)
+        public async Task<object> RefreshAllResourcesImpl(object parameters)
         {
             return await Task.Run(async () =>
             {
