@@ -53,8 +53,7 @@ namespace ObviVan.Smse.CodeAnalysis{
             if (!quitEnabled) strVersion = existingApp.Version;
             // Only the five handled application types are read; any other TApp yields null.
             if (quitEnabled){
-                object app = existingApp;
-                switch (app){
+                switch (existingApp){
                     case NetOffice.WordApi.Application wordApp:{
                         wordApp.Visible = false;
                         strVersion = wordApp.Version;
