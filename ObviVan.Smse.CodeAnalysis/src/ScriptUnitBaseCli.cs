@@ -38,7 +38,7 @@ namespace ObviVan.Smse.CodeAnalysis
             instruction = StripTags(instruction);
             // The loop stops when IndexOf returns -1, since -1 + startTag.Length equals
             // startTag.Length - 1. Each pass resumes the search just after the previous start tag.
-            // The bounds are easiest to follow with a 22-character tag such as "<FONT
+            // The bounds are easiest to follow with a 20-character tag such as "<FONT
             // color=#ffa500>".
             for (var i = instruction.IndexOf(startTag, StringComparison.Ordinal) + startTag.Length; i != startTag.Length - 1; i = instruction.IndexOf(startTag, i, StringComparison.Ordinal) + startTag.Length)
             {
@@ -135,7 +135,7 @@ namespace ObviVan.Smse.CodeAnalysis
                     // passed to the script. An existing working copy is overwritten.
                     if(archiveFileInfo.Exists)
                         File.Copy(archiveFileInfo.FullName, workingFileName, true);
-                };
+                }
                 // The order of entries forms the script's contract. Entry 0 is the validate flag
                 // and entry 1 is the working file paths. Entries 2 to 7 are the orange, blue, red,
                 // green, purple and yellow texts, in that order.
