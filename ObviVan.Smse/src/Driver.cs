@@ -717,7 +717,7 @@ namespace ObviVan.Smse
         {
             if (!_disposed)
             {
-                (_instance as IDisposable)?.Dispose();
+                _instance?.Dispose();
                 _instance = null;
                 _disposed = true;
             }
